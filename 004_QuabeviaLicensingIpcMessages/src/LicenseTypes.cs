@@ -1,0 +1,12 @@
+namespace Quabevia.Licensing.Ipc.Messages
+{
+    public enum LicenseTypes
+    {
+        /// <summary>
+        /// Explicit values are fixed because they may be serialized as numbers.
+        /// </summary>
+        Floating = 0,
+        Assigned = 1,
+        ULF = 2
+    };
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+
+namespace Quabevia.Licensing.Genesis.Models
+{
+    public class GetSeatsResponse
+    {
+        public ICollection<Seat> Seats { get; set; }
+
+        /// <summary>
+        /// Seats starts as an empty list rather than null.
+        /// </summary>
+        public GetSeatsResponse()
+        {
+            Seats = new List<Seat>();
+        }
+    }
+}

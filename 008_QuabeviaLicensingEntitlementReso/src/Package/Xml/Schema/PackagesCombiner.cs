@@ -1,0 +1,18 @@
+namespace Quabevia.Licensing.EntitlementResolver.Package.Xml.Schema
+{
+    public static class PackagesCombiner
+    {
+        /// <summary>
+        /// Appends as is, keeping duplicates; a null toAdd leaves the source unchanged.
+        /// </summary>
+        public static void Add(this PackageAccessControlList sourcePackage, PackageAccessControlList toAdd)
+        {
+            if (toAdd == null) return;
+
+            foreach (var package in toAdd.LicensedPackages)
+            {
+                sourcePackage.LicensedPackages.Add(package);
+            }
+        }
+    }
+}

@@ -1,0 +1,19 @@
+using Quabevia.Licensing.Analytics;
+using Quabevia.Licensing.Infrastructure;
+
+namespace Quabevia.Licensing.Client.Analytics
+{
+    public abstract class ClientEventBase : AnalyticEventBase
+    {
+        /// <summary>
+        /// With no Activity, eventId, parentId and ts are all added as null. ts is the activity
+        /// start in Unix milliseconds.
+        /// </summary>
+        protected ClientEventBase(string name) : base(name)
+        {
+            AddData("eventId", Activity?.Id);
+            AddData("parentId", Activity?.ParentId);
+            AddData("ts", Activity?.StartTimeUtc.ToUnixTimeMilliseconds());
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System.Diagnostics;
+using System.Net.Http.Headers;
+using Microsoft.Extensions.Logging;
+using Quabevia.Licensing.Analytics;
+using Quabevia.Licensing.Infrastructure;
+
+namespace Quabevia.Licensing.Client.Analytics
+{
+    public class ClientSpanBase : AnalyticSpanBase
+    {
+        /// <summary>
+        /// Adds the same eventId, parentId and ts fields as ClientEventBase.
+        /// </summary>
+        public ClientSpanBase(string name) : base(name)
+        {
+            AddData("eventId", Activity?.Id);
+            AddData("parentId", Activity?.ParentId);
+            AddData("ts", Activity?.StartTimeUtc.ToUnixTimeMilliseconds());
+        }
+
+        /// <summary>
+        /// These properties can only be set; each value goes into the span context under the shared
+        /// key from LicensingClientAnalytics.
+        /// </summary>
+        public string ProductAgent         { set => AddContext(LicensingClientAnalytics.TraceContextProductAgentKey, value); }
+        public string Operation            { set => AddContext(LicensingClientAnalytics.TraceContextOperationKey, value); }
+        public string ExternalCorrelationId { set => AddContext(LicensingClientAnalytics.TraceContextExternalCorrelationIdKey, value); }
+        public string TransactionId        { set => AddContext(LicensingClientAnalytics.TraceContextTransactionIdKey, value); }
+    }
+}
