@@ -152,7 +152,7 @@ namespace Quabevia.Licensing.Logging.Log4Net
         /// <summary>
         /// Each call builds a new provider over the same hierarchy.
         /// </summary>
-        public ILoggerFactory ToLoggerFactory()
+        public Microsoft.Extensions.Logging.ILoggerFactory ToLoggerFactory()
         {
             return new LoggerFactory(new[] {ToLogProvider()});
         }
