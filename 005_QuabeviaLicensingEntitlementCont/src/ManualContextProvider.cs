@@ -16,7 +16,7 @@ namespace Quabevia.Licensing.EntitlementContext
     /// You call the <see cref="Add"/> method to pass it a key and a value.
     /// </para>
     /// </remarks>
-    public class ManualContextProvider : IContextProvider
+    public class ManualContextProvider : IContextProvider, IEnumerable
     {
         /// <summary>
         /// Provides access to the backing dictionary of key/value pairs.

@@ -214,13 +214,13 @@ namespace Quabevia.Licensing.Platform.FileSystem
             });
         }
 
-        public void CopyFile(string sourceFileName, string destFileName, bool overrideFile = false)
+        public void CopyFile(string sourceFileName, string destFileName, bool overwrite = false)
         {
-            if (!overrideFile)
+            if (!overwrite)
             {
                 destFileName = CommonUtils.GetUniqueFileName(destFileName);
             }
-            File.Copy(sourceFileName, destFileName, overrideFile);
+            File.Copy(sourceFileName, destFileName, overwrite);
         }
 
         public void DirectoryCopy(string sourceDirName, string destDirName, bool copySubDirs, bool overrideFile)
