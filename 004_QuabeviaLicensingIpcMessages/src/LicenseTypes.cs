@@ -6,7 +6,7 @@ namespace Quabevia.Licensing.Ipc.Messages
         /// Explicit values are fixed because they may be serialized as numbers.
         /// </summary>
         Floating = 0,
-        Assigned = 1,
+        GenesisEntitlement = 1,
         ULF = 2
     };
 }

@@ -6,6 +6,8 @@ namespace Quabevia.Licensing.Ipc.Messages
     /// </summary>
     public abstract class Message
     {
+        public const string RequestMessageType = nameof(Message);
+
         /// <summary>
         /// Message Type
         /// </summary>

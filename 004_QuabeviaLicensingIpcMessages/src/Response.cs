@@ -5,6 +5,8 @@ namespace Quabevia.Licensing.Ipc.Messages
     /// </summary>
     public class Response : Message
     {
+        public const string ResponseMessageType = nameof(Response);
+
         /// <summary>
         /// An int rather than IpcResponseCode, so values outside that enum can be carried.
         /// </summary>

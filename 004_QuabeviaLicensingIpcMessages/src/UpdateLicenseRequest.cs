@@ -13,7 +13,7 @@ namespace Quabevia.Licensing.Ipc.Messages
         public string OrgId { get; set; }
         public string ProjectId { get; set; }
         /// <summary>
-        /// Null unless set; the values are Floating, Assigned or ULF.
+        /// Null unless set; the values are Floating, GenesisEntitlement or ULF.
         /// </summary>
         public IEnumerable<LicenseTypes> LicenseTypes { get; set; }
 

@@ -15,7 +15,7 @@ namespace Quabevia.Licensing.Ipc
         Forbidden = 403,
         NotFound = 404,
         UnsupportedMediaType = 415,
-        InternalServerError = 500,
+        InternalError = 500,
         NotImplemented = 501,
         BadGateway = 502,
         /// <summary>
@@ -25,7 +25,7 @@ namespace Quabevia.Licensing.Ipc
         /// <summary>
         /// 2000 and 2001 mark failures in serializing and sending messages.
         /// </summary>
-        IpcSerializationError = 2000,
-        IpcSendError = 2001
+        SerializationFailed = 2000,
+        CommunicationFailed = 2001
     };
 }
