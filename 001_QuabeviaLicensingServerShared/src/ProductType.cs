@@ -13,6 +13,11 @@ namespace Quabevia.Licensing.Server.Shared
         QuabeviaIndustrialCADStudio,
         QuabeviaIndustrialLiveLink,
         QuabeviaIndustrialUMT,
-        QuabeviaIndustrialCloudRendering
+        QuabeviaIndustrialCloudRendering,
+        // Other names callers use for "no product type"; they equal None, so none of them is sent
+        // to the server and none shifts a value.
+        Undefined = None,
+        Invalid = None,
+        Unknown = None
     }
 }

@@ -38,7 +38,11 @@ namespace Quabevia.Licensing.EntitlementResolver {
         /// Appending new members at the end keeps existing numeric values stable.
         /// </summary>
         [EnumDescription("Entitlement group offline validity period is expired")]
-        LicenseGroupOfflineValidityPeriodIsExpired
+        LicenseGroupOfflineValidityPeriodIsExpired,
+        [EnumDescription("License file is invalid (bad signature or content)")]
+        InvalidFile,
+        [EnumDescription("License file could not be loaded")]
+        Invalid
 
     }
 }

@@ -17,7 +17,7 @@ using Polly.Contrib.WaitAndRetry;
 using Quabevia.Licensing.Analytics;
 using Quabevia.Licensing.Client.Analytics;
 using Quabevia.Licensing.Client.Audit;
-using Quabevia.Licensing.Client.Audit.BatchedRemoteAuditService;
+using static Quabevia.Licensing.Client.Audit.BatchedRemoteAuditService;
 using Quabevia.Licensing.Client.CommandExecutors;
 using Quabevia.Licensing.Client.Communication;
 using Quabevia.Licensing.Client.Communication.Controllers;
@@ -41,7 +41,6 @@ using Quabevia.Licensing.Ipc;
 using Quabevia.Licensing.Logging.Log4Net;
 using Quabevia.Licensing.Platform;
 using Quabevia.Licensing.Platform.FileSystem;
-using Quabevia.Licensing.Platform.FileSystem.ContextFile;
 using Quabevia.ProxyHelper;
 
 using LogLevel = Microsoft.Extensions.Logging.LogLevel;
@@ -642,7 +641,7 @@ namespace Quabevia.Licensing.Client
                 // client log. It rolls at 10 MB and keeps 5 files.
                 var localLoggerFactory = new Log4NetProviderBuilder(Logging.AuditRepositoryName)
                     .WithRollingFile(Logging.AuditFilePath, "%utcdate{yyyy-MM-dd HH:mm:ss.fff} %message%newline",
-                        maxFileSizeInMb: 10, maxFiles: 5)
+                        maxFileSizeMb: 10, maxBackups: 5)
                     .ToLoggerFactory();
                 var localAuditService = new LoggerAuditService(localLoggerFactory.CreateLogger<LoggerAuditService>());
 

@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using Quabevia.Licensing.Infrastructure;
@@ -35,5 +37,23 @@ namespace Quabevia.Licensing.Client
         /// </summary>
         internal static readonly string AuditRepositoryName = typeof(Audit.LoggerAuditService).Namespace;
 
+        /// <summary>
+        /// Logs through log4net: the config file at Log4NetConfigFilePath wins when it exists,
+        /// otherwise configureLog4Net sets it up. configureOptions sets the filters, and the rules
+        /// file at LoggingRulesFilePath (e.g. {"LogLevel": {"Default": "Debug"}}), when present,
+        /// adds to them.
+        /// </summary>
+        internal static IServiceCollection AddLogging(this IServiceCollection services,
+            Action<Log4NetProviderBuilder> configureLog4Net, Action<LoggerFilterOptions> configureOptions)
+        {
+            return services.AddLogging(builder =>
+            {
+                builder.Services.Configure(configureOptions);
+                builder.AddConfiguration(new ConfigurationBuilder()
+                    .AddJsonFile(LoggingRulesFilePath, optional: true, reloadOnChange: false)
+                    .Build());
+                builder.AddLog4NetFromConfigOrDefault(Log4NetConfigFilePath, configureLog4Net);
+            });
+        }
     }
 }

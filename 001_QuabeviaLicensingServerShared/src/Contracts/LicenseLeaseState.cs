@@ -8,6 +8,7 @@ namespace Quabevia.Licensing.Server.Shared.Contracts
         Unknown,
         Created,
         Renewed,
-        Revoked
+        Revoked,
+        Expired
     }
 }

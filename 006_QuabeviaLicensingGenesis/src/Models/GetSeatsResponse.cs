@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Seat = Quabevia.Licensing.Ipc.Messages.Seat;
 
 namespace Quabevia.Licensing.Genesis.Models
 {

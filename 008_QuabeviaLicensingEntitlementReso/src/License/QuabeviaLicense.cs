@@ -173,7 +173,7 @@ namespace Quabevia.Licensing.EntitlementResolver.License
                 || license.EntitlementGroups.FirstOrDefault() == null 
                 || string.IsNullOrEmpty(license.EntitlementGroups.FirstOrDefault().ProductType))
 			{
-				ProductType = ProductType.Undefined;
+				ProductType = ProductType.None;
 			}
 			else
 			{

@@ -33,7 +33,7 @@ namespace Quabevia.Licensing.EntitlementResolver.Ulf
             LastUpdateTime = license.LastUpdateTime;
             Entitlements = BuildEntitlements(license);
             // For now always set as ULF license type 
-            LicenseType = LicenseType.ULF;
+            LicenseType = License.Xml.Schema.LicenseType.ULF;
             // Product name depends only on the licence flags and ULF entitlement tags, never on
             // the entitlements built just above.
             ProductName = ComputeProductName(license);

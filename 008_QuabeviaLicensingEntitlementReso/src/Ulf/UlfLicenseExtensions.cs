@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Quabevia.Licensing.EntitlementResolver.ActivationLicenseFile.Xml.Schema;
 using Quabevia.Licensing.EntitlementResolver.License;
+using Entitlement = Quabevia.Licensing.EntitlementResolver.License.Entitlement;
 
 namespace Quabevia.Licensing.EntitlementResolver.Ulf
 {

@@ -123,7 +123,7 @@ namespace Quabevia.Licensing.Client.Analytics
             // as UlfNoHardwareCheck, not NoKeyInLicenseContext.
             var (secondLevelErrorType, moreStructuredErrorMessage) = contextValidation switch
             {
-                { NoKeyInLicenseContext: true, LicenseType: Quabevia.Licensing.EntitlementResolver.License.Xml.Schema.LicenseType.Ulf } => ("UlfNoHardwareCheck", "Skipped validation check"),
+                { NoKeyInLicenseContext: true, LicenseType: Quabevia.Licensing.EntitlementResolver.License.Xml.Schema.LicenseType.ULF } => ("UlfNoHardwareCheck", "Skipped validation check"),
                 { NoKeyInLicenseContext: true } => ("NoKeyInLicenseContext", "Skipped validation check"),
                 { NoLicenseContextKeySupported: true } => ("NoLicenseContextKeySupported", "Skipped validation check"),
                 { IsLegacyMachineBindingFailedValidation: true } => ("IsLegacyMachineBindingFailedValidation", string.Empty),

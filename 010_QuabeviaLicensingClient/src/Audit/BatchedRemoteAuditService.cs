@@ -1,9 +1,14 @@
+using System.Collections.Concurrent;
 using System.Net.Http;
+using System.Net.Http.Json;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Quabevia.Licensing.Client.Communication;
+using Quabevia.Licensing.Client.Configuration;
 using Quabevia.Licensing.Client.Services;
+using Quabevia.Licensing.Client.Services.LicenseActivation;
 using Quabevia.Licensing.EntitlementContext;
+using Quabevia.Licensing.Infrastructure;
 using Quabevia.Licensing.Server.Shared.Contracts;
 
 namespace Quabevia.Licensing.Client.Audit;
@@ -203,3 +208,6 @@ public class BatchedRemoteAuditService : IAuditService, IDisposable
         m_BatchAuditPublisher.Dispose();
     }
 }
+
+// Maps a context to the user and organization identifiers attached to audit records.
+public delegate (string userId, string organizationId) UserIdentificationDataProvider(IContextProvider contextProvider);

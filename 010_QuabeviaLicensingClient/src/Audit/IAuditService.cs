@@ -2,7 +2,6 @@ using Newtonsoft.Json;
 using Quabevia.Licensing.Client.Communication;
 using Quabevia.Licensing.Client.Configuration;
 using Quabevia.Licensing.EntitlementContext;
-using Quabevia.Licensing.EntitlementResolver.Entitlement.Schema;
 
 namespace Quabevia.Licensing.Client.Audit
 {

@@ -11,6 +11,7 @@ using Quabevia.Licensing.EntitlementResolver.License;
 using Quabevia.Licensing.Genesis.Authentication;
 using Quabevia.Licensing.Genesis.Models;
 using Quabevia.Licensing.Infrastructure;
+using Seat = Quabevia.Licensing.Ipc.Messages.Seat;
 
 namespace Quabevia.Licensing.Client.CommandExecutors
 {

@@ -267,7 +267,7 @@ namespace Quabevia.Licensing.Client.CommandExecutors
             // resolver still sees are deleted. A file that cannot be deleted is only reported and
             // does not change the exit code.
             var floatingLicensePaths = m_ResolverProvider.GetAllEntitlementGroupsDetails().OfType<EntitlementResolver.License.QuabeviaLicenseEntitlementGroup>()
-                .Where(license => license.LicenseType == EntitlementResolver.License.Xml.Schema.LicenseType.floating)
+                .Where(license => license.LicenseType == EntitlementResolver.License.Xml.Schema.LicenseType.Floating)
                 .Select(license => license.Path);
 
             foreach (var filePath in floatingLicensePaths)

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 using Microsoft.Extensions.Logging;
+using Quabevia.Licensing.Client.Analytics;
 using Quabevia.Licensing.Client.Analytics.AnalyticEvents;
 using Quabevia.Licensing.Client.Communication.Controllers;
 using Quabevia.Licensing.Ipc;

@@ -1,9 +1,15 @@
+using System.Collections.Generic;
+using Quabevia.Licensing.EntitlementContext;
+
 namespace Quabevia.Licensing.Client.Services
 {
-    /// <summary>
-    /// Currently declares no members.
-    /// </summary>
     public static class ClientContextExtension
     {
+        /// <summary>
+        /// The context values sent with floating license requests: every key of the provider that
+        /// has a non-blank value.
+        /// </summary>
+        public static IDictionary<string, string> GetContextForFloatingLicense(this IContextProvider contextProvider) =>
+            contextProvider.Dump();
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Quabevia.Licensing.Client.Extensions;
 using Quabevia.Licensing.EntitlementResolver;
-using Quabevia.Licensing.EntitlementResolver.License.Xml.Schema.Validation;
 using Quabevia.Licensing.Infrastructure;
 
 namespace Quabevia.Licensing.Client.Services

@@ -1,6 +1,5 @@
 using Quabevia.Licensing.EntitlementResolver;
 using Quabevia.Licensing.EntitlementResolver.License.Xml.Schema;
-using Quabevia.Licensing.EntitlementResolver.License.Xml.Schema.Validation;
 using Quabevia.Licensing.Infrastructure;
 
 namespace Quabevia.Licensing.Client.Services

@@ -4,6 +4,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using System.Xml.Schema;
 using Quabevia.Licensing.EntitlementResolver.Xml;
+using XmlSchemaValidator = Quabevia.Licensing.EntitlementResolver.Xml.XmlSchemaValidator;
 
 namespace Quabevia.Licensing.EntitlementResolver.License.Xml;
 

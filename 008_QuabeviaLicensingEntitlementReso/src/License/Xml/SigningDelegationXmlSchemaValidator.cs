@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 
 using Quabevia.Licensing.EntitlementResolver.License.Xml.Schema;
 using Quabevia.Licensing.EntitlementResolver.Xml;
+using XmlSchemaValidator = Quabevia.Licensing.EntitlementResolver.Xml.XmlSchemaValidator;
 
 namespace Quabevia.Licensing.EntitlementResolver.License.Xml
 {

@@ -34,7 +34,7 @@ namespace Quabevia.Licensing.Client.Analytics.AnalyticEvents
             ExitCode = result.Success ? 0 : 1000;
             Reason = result.Error;
 
-            if (result is ResultWithCode resultWithCode)
+            if (result is IResultWithCode resultWithCode)
                  ExitCode = resultWithCode.Code;
         }
 

@@ -6,6 +6,7 @@ using Quabevia.Licensing.Ipc.Messages;
 using ActivationManagementRequest = Quabevia.Licensing.Ipc.Messages.ActivationManagementRequest;
 using ActivationManagementResponse = Quabevia.Licensing.Ipc.Messages.ActivationManagementResponse;
 using SeatManagementResult = Quabevia.Licensing.Ipc.Messages.SeatManagementResult;
+using SeatSelection = Quabevia.Licensing.Genesis.Models.SeatSelection;
 
 namespace Quabevia.Licensing.Client.Communication.Controllers
 {

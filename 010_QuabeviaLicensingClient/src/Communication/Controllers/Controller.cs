@@ -40,5 +40,7 @@ namespace Quabevia.Licensing.Client.Communication.Controllers
         }
 
         public abstract Response HandleRequest(TMessage request);
+
+        Response IController.HandleRequest(Message request) => HandleRequest((TMessage)request);
     }
 }

@@ -11,7 +11,6 @@ using Polly;
 using Polly.Contrib.WaitAndRetry;
 using Polly.Retry;
 using Quabevia.Licensing.Client.Services.Helpers;
-using Quabevia.Licensing.Client.Services.Telemetry;
 using Quabevia.Licensing.Client.Utilities;
 using Quabevia.Licensing.Client.Utilities.Parser;
 using Quabevia.Licensing.EntitlementContext;
@@ -394,7 +393,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
 
             // A file that reads correctly but fails validation against the current context is
             // rejected with 1400 and never sent.
-            var ulfValidationResult = ValidateLicenseData(new UlfLicense(licenseXml), m_ContextProvider, m_ContextValidator, m_RuntimeInfo);
+            var ulfValidationResult = UlfLicensingUtilities.ValidateLicenseData(new UlfLicense(licenseXml), m_ContextProvider, m_ContextValidator, m_RuntimeInfo);
             if (!ulfValidationResult.Success)
                 return Result.Fail(1400, ulfValidationResult.Error, transaction);
 

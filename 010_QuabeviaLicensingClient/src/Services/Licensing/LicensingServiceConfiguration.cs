@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Quabevia.Licensing.Client.Configuration;
-using Quabevia.Licensing.Client.Configuration.FlowFoundation;
 using Quabevia.Licensing.Platform;
 using Microsoft.Extensions.Logging;
 

@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Quabevia.Licensing.Client.Analytics.AnalyticEvents.Payload;
 using Quabevia.Licensing.Client.Communication;
 using Quabevia.Licensing.Client.Services.Licensing;
 using Quabevia.Licensing.Ipc.Notifications;

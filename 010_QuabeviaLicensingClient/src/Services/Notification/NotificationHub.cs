@@ -53,7 +53,7 @@ public sealed class NotificationHub : INotificationHub, IDisposable
         m_Logger.LogDebug("Notification client disconnected");
     }
 
-    public async Task SendNotification<TNotification>(TNotification notification) where TNotification : Notification
+    public async Task SendNotification<TNotification>(TNotification notification) where TNotification : Ipc.Notifications.Notification
     {
         if (m_Connections.Count == 0)
         {

@@ -14,7 +14,7 @@ namespace Quabevia.Licensing.Client.Services.Package;
 /// <remarks>
 /// Fetch PACL priority: packageAccessControlListBaseUrl (or the global PACL URL) > licensingServiceBaseUrl
 /// </remarks>
-public interface IPackageService
+public interface IPackageService : IDisposable
 {
     /// <summary>
     /// Initialize the PACL configured by the global config and by services custom config

@@ -12,7 +12,9 @@ namespace Quabevia.Licensing.EntitlementResolver.License.Xml.Schema {
         
         Borrow,
 
-        ULF
+        ULF,
+
+        Account
     }
 }
 #pragma warning restore 1591

@@ -338,4 +338,191 @@ namespace Quabevia.Licensing.EntitlementResolver.License.Xml.Schema
         [XmlTextAttribute]
         public string[] Text { get; set; }
     }
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("ObjectType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("Object", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class ObjectType
+    {
+        [XmlAnyElementAttribute]
+        public Collection<XmlElement> Any { get; private set; }
+
+        [XmlAttributeAttribute()]
+        public string Id { get; set; }
+
+        [XmlAttributeAttribute()]
+        public string MimeType { get; set; }
+
+        [XmlAttributeAttribute()]
+        public string Encoding { get; set; }
+
+        [XmlTextAttribute]
+        public string[] Text { get; set; }
+
+        [XmlIgnoreAttribute()]
+        public bool AnySpecified => Any.Count != 0;
+
+        public ObjectType()
+        {
+            Any = new Collection<XmlElement>();
+        }
+    }
+
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("X509DataType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("X509Data", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class X509DataType
+    {
+        [XmlElementAttribute("X509IssuerSerial")]
+        public Collection<X509IssuerSerialType> X509IssuerSerial { get; private set; }
+        [XmlElementAttribute("X509SKI", DataType = "base64Binary")]
+        public Collection<byte[]> X509SKI { get; private set; }
+        [XmlElementAttribute("X509SubjectName")]
+        public Collection<string> X509SubjectName { get; private set; }
+        [XmlElementAttribute("X509Certificate", DataType = "base64Binary")]
+        public Collection<byte[]> X509Certificate { get; private set; }
+        [XmlElementAttribute("X509CRL", DataType = "base64Binary")]
+        public Collection<byte[]> X509CRL { get; private set; }
+        [XmlAnyElementAttribute]
+        public Collection<XmlElement> Any { get; private set; }
+
+        public X509DataType()
+        {
+            X509IssuerSerial = new Collection<X509IssuerSerialType>();
+            X509SKI = new Collection<byte[]>();
+            X509SubjectName = new Collection<string>();
+            X509Certificate = new Collection<byte[]>();
+            X509CRL = new Collection<byte[]>();
+            Any = new Collection<XmlElement>();
+        }
+    }
+
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("X509IssuerSerialType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class X509IssuerSerialType
+    {
+        [RequiredAttribute]
+        [XmlElementAttribute("X509IssuerName")]
+        public string X509IssuerName { get; set; }
+        [RequiredAttribute]
+        [XmlElementAttribute("X509SerialNumber", DataType = "integer")]
+        public string X509SerialNumber { get; set; }
+    }
+
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("RSAKeyValueType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("RSAKeyValue", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class RSAKeyValueType
+    {
+        [RequiredAttribute]
+        [XmlElementAttribute("Modulus", DataType = "base64Binary")]
+        public byte[] Modulus { get; set; }
+        [RequiredAttribute]
+        [XmlElementAttribute("Exponent", DataType = "base64Binary")]
+        public byte[] Exponent { get; set; }
+    }
+
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("DSAKeyValueType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("DSAKeyValue", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class DSAKeyValueType
+    {
+        [XmlElementAttribute("P", DataType = "base64Binary")]
+        public byte[] P { get; set; }
+        [XmlElementAttribute("Q", DataType = "base64Binary")]
+        public byte[] Q { get; set; }
+        [XmlElementAttribute("G", DataType = "base64Binary")]
+        public byte[] G { get; set; }
+        [RequiredAttribute]
+        [XmlElementAttribute("Y", DataType = "base64Binary")]
+        public byte[] Y { get; set; }
+        [XmlElementAttribute("J", DataType = "base64Binary")]
+        public byte[] J { get; set; }
+        [XmlElementAttribute("Seed", DataType = "base64Binary")]
+        public byte[] Seed { get; set; }
+        [XmlElementAttribute("PgenCounter", DataType = "base64Binary")]
+        public byte[] PgenCounter { get; set; }
+    }
+
+    /// <summary>
+    /// The Transforms child is kept as raw elements (Any): typing it would bring a second CLR type
+    /// for xmldsig TransformType into the activation licence serializer, which then fails.
+    /// </summary>
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("RetrievalMethodType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("RetrievalMethod", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class RetrievalMethodType
+    {
+        [XmlAnyElementAttribute]
+        public Collection<XmlElement> Any { get; private set; }
+
+        [XmlAttributeAttribute()]
+        public string URI { get; set; }
+
+        [XmlAttributeAttribute()]
+        public string Type { get; set; }
+
+        public RetrievalMethodType()
+        {
+            Any = new Collection<XmlElement>();
+        }
+    }
+
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("PGPDataType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("PGPData", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class PGPDataType
+    {
+        [XmlElementAttribute("PGPKeyID", DataType = "base64Binary")]
+        public byte[] PGPKeyID { get; set; }
+        [XmlElementAttribute("PGPKeyPacket", DataType = "base64Binary")]
+        public byte[] PGPKeyPacket { get; set; }
+        [XmlAnyElementAttribute]
+        public Collection<XmlElement> Any { get; private set; }
+
+        public PGPDataType()
+        {
+            Any = new Collection<XmlElement>();
+        }
+    }
+
+    [GeneratedCodeAttribute("XmlSchemaClassGenerator", "2.0.878.0")]
+    [SerializableAttribute()]
+    [DebuggerStepThroughAttribute()]
+    [DesignerCategoryAttribute("code")]
+    [XmlTypeAttribute("SPKIDataType", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    [XmlRootAttribute("SPKIData", Namespace = "http://www.w3.org/2000/09/xmldsig#")]
+    public class SPKIDataType
+    {
+        [XmlElementAttribute("SPKISexp", DataType = "base64Binary")]
+        public Collection<byte[]> SPKISexp { get; private set; }
+        [XmlAnyElementAttribute]
+        public Collection<XmlElement> Any { get; private set; }
+
+        public SPKIDataType()
+        {
+            SPKISexp = new Collection<byte[]>();
+            Any = new Collection<XmlElement>();
+        }
+    }
 }

@@ -9,8 +9,6 @@ using System.Linq;
 using Quabevia.Licensing.EntitlementContext;
 using Quabevia.Licensing.Platform;
 
-using EntitlementsIdentifier = Quabevia.Licensing.EntitlementContext.Identifier;
-
 namespace Quabevia.Licensing.EntitlementResolver.License.Xml.Schema
 {
     [GeneratedCode("XmlSchemaClassGenerator", "2.0.878.0")]

@@ -6,6 +6,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Diagnostics;
 using System.Xml;
 using System.Xml.Serialization;
+using Quabevia.Licensing.EntitlementResolver.License.Xml.Schema;
 
 namespace Quabevia.Licensing.EntitlementResolver.Package.Xml.Schema
 {

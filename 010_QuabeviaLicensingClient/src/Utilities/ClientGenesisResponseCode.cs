@@ -1,0 +1,11 @@
+namespace Quabevia.Licensing.Client.Utilities
+{
+    /// <summary>
+    /// Codes the client itself gives to failures of cloud licensing flows. Their numbers are not in
+    /// the tree; they follow the non-HTTP licensing codes that start at 1500.
+    /// </summary>
+    public enum ClientGenesisResponseCode
+    {
+        UlfLicenseCreationError = 1501
+    }
+}
