@@ -1,12 +1,21 @@
-using System;
+using Quabevia.Licensing.EntitlementResolver;
 
 namespace Quabevia.Licensing.Client.Services
 {
-    // Placeholder until its own issue: every member throws NotImplementedException.
+    /// <summary>
+    /// Reads an entitlement licence and verifies its signature against the store's certificate
+    /// (no signing delegation). A file that cannot be read or verified throws.
+    /// </summary>
     public class LicenseLoader : ILicenseLoader
     {
-        public LicenseLoader() => throw new NotImplementedException();
+        private readonly ILicensePublicKeyCertificateStore m_CertificateStore;
 
-        public EntitlementResolver.License.QuabeviaLicense GetEntitlementLicense(string licenseFilePath) => throw new NotImplementedException();
+        public LicenseLoader(ILicensePublicKeyCertificateStore certificateStore)
+        {
+            m_CertificateStore = certificateStore;
+        }
+
+        public EntitlementResolver.License.QuabeviaLicense GetEntitlementLicense(string licenseFilePath) =>
+            EntitlementResolver.License.QuabeviaLicense.GetEntitlementLicense(licenseFilePath, m_CertificateStore.QuabeviaPublicCertificate);
     }
 }

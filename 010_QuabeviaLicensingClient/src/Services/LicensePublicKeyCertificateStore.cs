@@ -4,13 +4,21 @@ using Quabevia.Licensing.EntitlementResolver;
 
 namespace Quabevia.Licensing.Client.Services
 {
-    // Placeholder until its own issue: every member throws NotImplementedException.
+    /// <summary>
+    /// Hands out the vendor's public certificates that licences and ULFs are verified against.
+    /// Those certificates are not part of this source tree, so the store holds none: both
+    /// properties are null, and every reader refuses a signed file when it has no certificate.
+    /// </summary>
     public class LicensePublicKeyCertificateStore : ILicensePublicKeyCertificateStore
     {
-        public LicensePublicKeyCertificateStore() => throw new NotImplementedException();
+        public X509Certificate2 UlfLicensePublicCertificate => null;
+        public X509Certificate2 QuabeviaPublicCertificate => null;
 
-        public X509Certificate2 UlfLicensePublicCertificate => throw new NotImplementedException();
-        public X509Certificate2 QuabeviaPublicCertificate => throw new NotImplementedException();
-        public void Dispose() => throw new NotImplementedException();
+        /// <summary>
+        /// The store owns no certificate, so there is nothing to dispose.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }
