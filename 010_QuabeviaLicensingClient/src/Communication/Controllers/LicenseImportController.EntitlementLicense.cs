@@ -18,7 +18,7 @@ public partial class LicenseImportController
         QuabeviaLicense license;
         try
         {
-            license = QuabeviaLicense.GetEntitlementLicense(licensePath, m_CertificateStore?.QuabeviaPublicCertificate);
+            license = QuabeviaLicense.GetEntitlementLicense(licensePath, m_CertificateStore.QuabeviaPublicCertificate);
         }
         catch (Exception e)
         {
