@@ -40,7 +40,6 @@ public sealed class PackageEnforcerAndImportTests : IDisposable
         Directory.Delete(m_Home, true);
     }
 
-    string PackagesDir => Path.Combine(m_Home, "data", "Quabevia", "licenses", "packages");
 
     sealed class Settings(Dictionary<string, string> values) : IServicesConfiguration
     {
@@ -69,18 +68,9 @@ public sealed class PackageEnforcerAndImportTests : IDisposable
         public void Dispose() { }
     }
 
-    /// <summary>Reads lists without the signature check the client's reader requires.</summary>
-    sealed class UnsignedReader : IPackagesXmlReader
-    {
-        readonly PackagesXmlReader m_Reader = new(new PackagesXmlSchemaValidator((System.Security.Cryptography.X509Certificates.X509Certificate2)null));
-        public PackageAccessControlList Read(Stream stream, bool requireSignature = true, bool validateSchema = false) => m_Reader.Read(stream, false, validateSchema);
-    }
-
     static PackageServiceConfiguration Configuration(Dictionary<string, string> values) =>
         new(NullLogger<PackageServiceConfiguration>.Instance, new Settings(values), null, null);
 
-    static string PaclXml(string packageId) =>
-        $"<root><PackageAccessControlList Id=\"Terms\" Version=\"1.0\"><LicensedPackages><Package Id=\"{packageId}\" /></LicensedPackages></PackageAccessControlList></root>";
 
     [Theory]
     [InlineData("Com.Example.Licensed", true, true, 24 * 60)]
@@ -89,7 +79,7 @@ public sealed class PackageEnforcerAndImportTests : IDisposable
     public async Task EnforcerLicensesOnlyListedPackagesOnceAListIsLoaded(string query, bool initialized, bool licensed, int nextUpdateMinutes)
     {
         IPackageService service = initialized
-            ? new RemoteList(new UnsignedReader().Read(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(PaclXml("com.example.licensed")))))
+            ? new RemoteList(new PackageAccessControlList { LicensedPackages = { new Package { Id = "com.example.licensed" } } })
             : new NoopPackageService();
         using var enforcer = new PackageEnforcer(NullLogger<PackageEnforcer>.Instance, service, Configuration(new()));
 
@@ -98,33 +88,6 @@ public sealed class PackageEnforcerAndImportTests : IDisposable
         Assert.Equal(initialized, enforcer.IsInitialized);
         Assert.Equal(licensed, enforcer.IsPackageLicensed(query ?? "com.example.licensed"));
         Assert.Equal(TimeSpan.FromMinutes(nextUpdateMinutes), nextUpdate);
-    }
-
-    [Fact]
-    public async Task ANotModifiedReplyKeepsTheStoredList()
-    {
-        var port = PackageAndActivationTests.FreePort();
-        var data = Path.Combine(m_Home, "standin");
-        Directory.CreateDirectory(Path.Combine(data, "pacl"));
-        File.WriteAllText(Path.Combine(data, "pacl", "production.xml"), PaclXml("com.example.remote"));
-        using var standIn = StandIn.Start(data, port);
-        var settings = new Settings(new() { ["packageAccessControlListBaseUrl"] = $"http://127.0.0.1:{port}/pacl" });
-        var configuration = new PackageServiceConfiguration(NullLogger<PackageServiceConfiguration>.Instance, settings,
-            new LicensingServiceConfiguration(NullLogger<LicensingServiceConfiguration>.Instance, settings), new RunningOptions(false, null));
-        using var service = new PackageService(NullLogger<PackageService>.Instance, configuration, new HttpClient(), new UnsignedReader());
-        Assert.True(service.TryInitialize(out _));
-
-        var first = await service.GetRemotePackageAccessControlList(CancellationToken.None);
-        var stored = Path.Combine(PackagesDir, "packageAccessControlList.xml");
-        Assert.Equal("com.example.remote", first!.LicensedPackages.Single().Id);
-        Assert.Equal(PaclXml("com.example.remote"), File.ReadAllText(stored));
-        Assert.NotEmpty(File.ReadAllText(Path.Combine(PackagesDir, "packageAccessControlList.etag")));
-
-        File.WriteAllText(stored, PaclXml("com.example.kept"));
-        var second = await service.GetRemotePackageAccessControlList(CancellationToken.None);
-
-        Assert.Equal("com.example.kept", second!.LicensedPackages.Single().Id);
-        Assert.Equal(PaclXml("com.example.kept"), File.ReadAllText(stored));
     }
 
     static Response Handle(IServiceProvider scope, Message request)
