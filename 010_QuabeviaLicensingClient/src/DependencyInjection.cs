@@ -348,6 +348,7 @@ namespace Quabevia.Licensing.Client
                 .AddSingleton<LicensingServiceConfiguration>()
                 .AddTransient<LoggingHttpHandler<FloatingLicensingService>>()
                 .AddTransient<AnalyticHttpHandler<FloatingLicensingService>>()
+                .AddTransient<HeaderHttpHandler>()
                 .AddHttpClient<IFloatingLicensingService, FloatingLicensingService>(
                     (serviceProvider, client) =>
                     {
@@ -361,7 +362,8 @@ namespace Quabevia.Licensing.Client
                         TimeSpan.FromSeconds(1)
                     }))
                 .AddHttpMessageHandler<AnalyticHttpHandler<FloatingLicensingService>>()
-                .AddHttpMessageHandler<LoggingHttpHandler<FloatingLicensingService>>();
+                .AddHttpMessageHandler<LoggingHttpHandler<FloatingLicensingService>>()
+                .AddHttpMessageHandler<HeaderHttpHandler>();
 
             // The console echo handler is added only in CLI modes, where the caller passes true.
             // It is added last, which makes it the innermost handler, closest to the wire.
