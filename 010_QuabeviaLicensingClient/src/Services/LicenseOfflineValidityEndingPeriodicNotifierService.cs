@@ -2,12 +2,20 @@ using System;
 
 namespace Quabevia.Licensing.Client.Services
 {
-    // Placeholder until its own issue: every member throws NotImplementedException.
+    // Placeholder until its own issue (the server's background services): it is constructed,
+    // started and disposed by PipeServerExecutor, but does not notify anything yet.
     public class LicenseOfflineValidityEndingPeriodicNotifierService : ILicenseOfflineValidityEndingPeriodicNotifierService
     {
-        public LicenseOfflineValidityEndingPeriodicNotifierService() => throw new NotImplementedException();
+        public LicenseOfflineValidityEndingPeriodicNotifierService()
+        {
+        }
 
-        public void Start() => throw new NotImplementedException();
-        public void Dispose() => throw new NotImplementedException();
+        public void Start()
+        {
+        }
+
+        public void Dispose()
+        {
+        }
     }
 }
