@@ -46,7 +46,8 @@ public class GenesisLicensingErrorTests
         Assert.Equal(exitCode, outcome.ExitCode);
         Assert.Contains(expected, outcome.Output);
         Assert.Equal(fileKept, licenceKept);
-        Assert.Equal("POST /license/licenses/v1/context", Assert.Single(requests) is var r ? r.Method + " " + r.PathAndQuery : null);
+        var request = Assert.Single(requests);
+        Assert.Equal("POST /license/licenses/v1/context", request.Method + " " + request.PathAndQuery);
     }
 
     [Fact]
@@ -98,6 +99,7 @@ public class GenesisLicensingErrorTests
         Assert.Equal(0, outcome.ExitCode);
         Assert.Contains("Org One (o1)\n\tPro (s1)\n\t\tValid until ", outcome.Output);
         Assert.Contains("\t\tActivations: 2 left (not activated on this machine)\n\tPlus (s2)\n", outcome.Output);
-        Assert.Equal("GET /license/licenses/v1/seats?orgId=o1", Assert.Single(requests) is var r ? r.Method + " " + r.PathAndQuery : null);
+        var request = Assert.Single(requests);
+        Assert.Equal("GET /license/licenses/v1/seats?orgId=o1", request.Method + " " + request.PathAndQuery);
     }
 }
