@@ -195,8 +195,8 @@ namespace Quabevia.Licensing.Client
                 .AddSingleton<IConfiguration>(p => BuildClientConfiguration(p.GetService<IFileSystem>(),
                     p.GetService<IRunningOptions>(),
                     p.GetRequiredService<ILoggerFactory>().CreateLogger(typeof(DependencyInjection).FullName)))
-                .AddSingleton<LoggingHttpHandler<ClientConfigurationLoader>>()
-                .AddSingleton<AnalyticHttpHandler<ClientConfigurationLoader>>()
+                .AddTransient<LoggingHttpHandler<ClientConfigurationLoader>>()
+                .AddTransient<AnalyticHttpHandler<ClientConfigurationLoader>>()
                 .AddSingleton<IServicesConfiguration, ServicesConfiguration>()
                 .AddSingleton<ClientContextConfiguration>()
                 .AddSingleton<IBatchedRemoteAuditServiceConfiguration, BatchedRemoteAuditServiceConfiguration>()
@@ -268,8 +268,8 @@ namespace Quabevia.Licensing.Client
 
         public static IServiceCollection AddGenesisClientWithLogging(this IServiceCollection services)
         {
-            services.AddSingleton<LoggingHttpHandler<GenesisClient>>();
-            services.AddSingleton<AnalyticHttpHandler<GenesisClient>>();
+            services.AddTransient<LoggingHttpHandler<GenesisClient>>();
+            services.AddTransient<AnalyticHttpHandler<GenesisClient>>();
             services.AddGenesisClientFromConfig()
                 .ConfigureGenesisHttpClient()
                 .AddHttpMessageHandler<AnalyticHttpHandler<GenesisClient>>()
@@ -382,8 +382,8 @@ namespace Quabevia.Licensing.Client
             var httpClientBuilder = services
                 .AddServiceConfiguration()
                 .AddSingleton<PackageServiceConfiguration>()
-                .AddSingleton<AnalyticHttpHandler<PackageService>>()
-                .AddSingleton<LoggingHttpHandler<PackageService>>()
+                .AddTransient<AnalyticHttpHandler<PackageService>>()
+                .AddTransient<LoggingHttpHandler<PackageService>>()
                 .AddSingleton<PackagesXmlSchemaValidator>()
                 .AddSingleton<IPackagesXmlReader, PackagesXmlReader>()
                 .AddHttpClient<IPackageService, PackageService>()
@@ -419,8 +419,8 @@ namespace Quabevia.Licensing.Client
 
         public static IHttpClientBuilder AddReplicationServiceClient(this IServiceCollection services)
         {
-            services.AddSingleton<AnalyticHttpHandler<ReplicationService>>()
-                .AddSingleton<LoggingHttpHandler<ReplicationService>>();
+            services.AddTransient<AnalyticHttpHandler<ReplicationService>>()
+                .AddTransient<LoggingHttpHandler<ReplicationService>>();
             return services.AddHttpClient<IReplicationService, ReplicationService>()
                 .AddHttpMessageHandler<AnalyticHttpHandler<ReplicationService>>()
                 .AddHttpMessageHandler<LoggingHttpHandler<ReplicationService>>();
@@ -630,7 +630,7 @@ namespace Quabevia.Licensing.Client
             services
                 .AddSingleton<BatchedRemoteAuditService>()
                 .AddSingleton<BatchAuditPublisher>()
-                .AddSingleton<LoggingHttpHandler<BatchAuditPublisher>>()
+                .AddTransient<LoggingHttpHandler<BatchAuditPublisher>>()
                 .AddHttpClient<BatchAuditPublisher>()
                 .AddHttpMessageHandler<LoggingHttpHandler<BatchAuditPublisher>>();
             

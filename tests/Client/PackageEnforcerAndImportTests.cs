@@ -141,4 +141,21 @@ public sealed class PackageEnforcerAndImportTests : IDisposable
         }
         Assert.False(File.Exists(Path.Combine(m_Home, "data", "Quabevia", "licenses", "QuabeviaEntitlementLicense.xml")));
     }
+
+    [Fact]
+    public async Task HttpClientsStillBuildAfterTheirHandlersAreRenewed()
+    {
+        var services = new ServiceCollection();
+        DependencyInjection.ConfigureServices(services, new Options(), TextWriter.Null);
+        services.ConfigureAll<Microsoft.Extensions.Http.HttpClientFactoryOptions>(o => o.HandlerLifetime = TimeSpan.FromSeconds(1));
+        using var provider = services.BuildServiceProvider();
+        var factory = provider.GetRequiredService<IHttpClientFactory>();
+        string[] names = ["GenesisClient", "IConfigurationLoader", "IFloatingLicensingService", "IPackageService", "IReplicationService", "BatchAuditPublisher"];
+
+        foreach (var name in names) factory.CreateClient(name);
+        await Task.Delay(TimeSpan.FromSeconds(1.5));
+
+        // The server keeps running for hours: a client made after the first handlers expired must build too.
+        foreach (var name in names) factory.CreateClient(name);
+    }
 }
