@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace Quabevia.Licensing.Ipc.Messages
 {
     public class EntitlementDetailsResponse : Response
@@ -6,6 +8,22 @@ namespace Quabevia.Licensing.Ipc.Messages
 
         public EntitlementDetailsResponse() : base(ResponseMessageType)
         {
+        }
+
+        /// <summary>
+        /// One entry per entitlement of each valid entitlement group.
+        /// </summary>
+        public IList<EntitlementDetailIpcDto> EntitlementDetails { get; set; }
+
+        public class EntitlementDetailIpcDto
+        {
+            public string EntitlementId { get; set; }
+            public int Count { get; set; }
+            /// <summary>
+            /// The entitlement's custom data as XML text; null when it has none.
+            /// </summary>
+            public string CustomData { get; set; }
+            public string EntitlementGroupId { get; set; }
         }
     }
 }
