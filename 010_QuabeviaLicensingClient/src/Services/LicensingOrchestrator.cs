@@ -41,6 +41,7 @@ namespace Quabevia.Licensing.Client.Services
         readonly IEntitlementResolverProvider m_ResolverProvider;
         readonly IFileSystem m_FileSystem;
         readonly IRunningOptions m_RunningOptions;
+        readonly InactiveLicenseFileCleaner m_InactiveLicenseFileCleaner;
 
         readonly SemaphoreSlim m_LeaseLock = new SemaphoreSlim(1);
         readonly HashSet<string> m_LeaseSessions = new HashSet<string>();
@@ -60,7 +61,8 @@ namespace Quabevia.Licensing.Client.Services
             IReplicationService replicationService,
             IEntitlementResolverProvider resolverProvider,
             IFileSystem fileSystem,
-            IRunningOptions runningOptions)
+            IRunningOptions runningOptions,
+            InactiveLicenseFileCleaner inactiveLicenseFileCleaner)
         {
             m_Logger = logger;
             m_Configuration = configuration;
@@ -69,6 +71,7 @@ namespace Quabevia.Licensing.Client.Services
             m_ResolverProvider = resolverProvider;
             m_FileSystem = fileSystem;
             m_RunningOptions = runningOptions;
+            m_InactiveLicenseFileCleaner = inactiveLicenseFileCleaner;
         }
 
         public bool IsFloatingLicensingEnabled => m_IsFloatingLicensingEnabled;
@@ -92,6 +95,9 @@ namespace Quabevia.Licensing.Client.Services
             {
                 return false;
             }
+
+            // Lease files left by processes that ended without returning their lease.
+            m_InactiveLicenseFileCleaner.RemoveInactiveLicenseFiles();
 
             if (!m_RunningOptions.DisableFileWatcher)
             {
