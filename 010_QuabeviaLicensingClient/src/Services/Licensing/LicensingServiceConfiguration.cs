@@ -34,11 +34,13 @@ namespace Quabevia.Licensing.Client.Services.Licensing
 
         private readonly IServicesConfiguration? m_ServicesConfiguration;
 
-        public LicensingServiceConfiguration(ILogger<LicensingServiceConfiguration> logger, IServicesConfiguration? servicesConfiguration)
+        public LicensingServiceConfiguration(ILogger<LicensingServiceConfiguration> logger, IServicesConfiguration? servicesConfiguration, ClientContextConfiguration? clientContextConfiguration = null)
         {
             m_ServicesConfiguration = servicesConfiguration;
             k_Logger = logger;
-            ClientContextConfiguration = new ClientContextConfiguration(servicesConfiguration);
+            // The registered instance is shared (e.g. with the remote audit), so a key chosen here
+            // holds for its users too.
+            ClientContextConfiguration = clientContextConfiguration ?? new ClientContextConfiguration(servicesConfiguration);
         }
 
         public Uri? LicensingServiceBaseUrl
