@@ -69,14 +69,24 @@ namespace Quabevia.Licensing.Client.Services
                 .Where(g => g.UpdateDate.HasValue && g.LicenseType != LicenseType.Floating)
                 .ToList();
 
-            foreach (var group in groups)
+            // A resolver change restarts the check, which may then overlap a running one.
+            var due = new List<IEntitlementGroup>();
+            lock (m_Notified)
             {
-                var days = GetDueIntervalDays(group.UpdateDate.Value, intervalDays, now);
-                var key = (group.Identifier, group.UpdateDate.Value);
-                if (days == null || m_Notified.TryGetValue(key, out var notifiedDays) && notifiedDays <= days)
-                    continue;
+                foreach (var group in groups)
+                {
+                    var days = GetDueIntervalDays(group.UpdateDate.Value, intervalDays, now);
+                    var key = (group.Identifier, group.UpdateDate.Value);
+                    if (days == null || m_Notified.TryGetValue(key, out var notifiedDays) && notifiedDays <= days)
+                        continue;
 
-                m_Notified[key] = days.Value;
+                    m_Notified[key] = days.Value;
+                    due.Add(group);
+                }
+            }
+
+            foreach (var group in due)
+            {
                 m_Logger.LogInformation("Offline validity of entitlement group {EntitlementGroupId} ends at {UpdateDate:O}", group.Identifier, group.UpdateDate.Value);
                 await m_NotificationHub.SendNotification(new LicenseOfflineValidityEndingNotification
                 {
