@@ -329,18 +329,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
 
         private ClientContext GetClientContext()
         {
-            // The swap applies only when the key exists with a null value. It writes to the shared
-            // configuration, so every later call keeps the Legacy.MachineBinding1 key even if the
-            // value appears later.
-            if (m_ContextProvider.TryGetValue("Legacy.MachineBinding5", out var machineBind5) &&
-                machineBind5 is null)
-            {
-                m_Configuration.ClientContextConfiguration.MachineIdentifierKey = "Legacy.MachineBinding1";
-            }
-            return new ClientContext(
-                m_Configuration.ClientContextConfiguration.UserIdentifierKey,
-                m_Configuration.ClientContextConfiguration.MachineIdentifierKey,
-                m_ContextProvider.GetContextForFloatingLicense());
+            return m_ContextProvider.GetClientContext(m_Configuration.ClientContextConfiguration);
         }
 
         private static Uri GetFloatingLeaseRoute(string leaseToken)

@@ -7,7 +7,6 @@ using Microsoft.Extensions.Logging;
 using Quabevia.Licensing.Client.Services.Licensing;
 using Quabevia.Licensing.EntitlementContext;
 using Quabevia.Licensing.Server.Shared;
-using Quabevia.Licensing.Server.Shared.Contracts;
 
 namespace Quabevia.Licensing.Client.Services.Replication
 {
@@ -77,10 +76,7 @@ namespace Quabevia.Licensing.Client.Services.Replication
                     route += "?" + string.Join("&", query);
                 }
 
-                var clientContext = new ClientContext(
-                    m_Configuration.ClientContextConfiguration.UserIdentifierKey,
-                    m_Configuration.ClientContextConfiguration.MachineIdentifierKey,
-                    m_ContextProvider.GetContextForFloatingLicense());
+                var clientContext = m_ContextProvider.GetClientContext(m_Configuration.ClientContextConfiguration);
                 using var requestContent = HttpExtensions.CreateJsonRequestContent(clientContext);
                 using var response = await m_HttpClient.PostAsync(new Uri(route, UriKind.Relative), requestContent);
                 if (!response.IsSuccessStatusCode)
