@@ -21,6 +21,11 @@ namespace Quabevia.Licensing.EntitlementResolver {
         DateTime? SubscriptionEndDate { get; }
         DateTime? LastActivationDate { get; }
 
+        /// <summary>
+        /// A hash of the identifier, for reports that must not carry the identifier itself.
+        /// </summary>
+        string IdentifierHash => null;
+
         bool IsAssigned => LicenseType == License.Xml.Schema.LicenseType.Assigned;
 
         bool IsUlf => LicenseType == License.Xml.Schema.LicenseType.ULF;

@@ -3,7 +3,6 @@ using System.Linq;
 using Quabevia.Licensing.Client.Services;
 using Quabevia.Licensing.EntitlementResolver;
 using Quabevia.Licensing.EntitlementResolver.License;
-using Quabevia.Licensing.EntitlementResolver.Ulf;
 using Quabevia.Licensing.Infrastructure.Enums;
 using Quabevia.Licensing.Ipc.Messages;
 using static Quabevia.Licensing.Ipc.Messages.EntitlementGroupsDetailsResponse;
@@ -38,7 +37,7 @@ namespace Quabevia.Licensing.Client.Communication.Controllers
             ProductName = group.ProductName,
             ProductType = group.ProductType,
             EntitlementGroupId = group.Identifier,
-            EntitlementGroupIdHash = (group as QuabeviaLicenseEntitlementGroup)?.IdentifierHash ?? (group as UlfLicenseEntitlementGroup)?.IdentifierHash,
+            EntitlementGroupIdHash = group.IdentifierHash,
             LicenseType = group.LicenseType?.ToString(),
             LicenseFilePath = group.Path,
             // A licence file the client did not write itself: neither a lease file, nor the
