@@ -308,7 +308,7 @@ namespace Quabevia.Licensing.Client
                     {
                         { "version", version },
                         { "userAgent", userAgent },
-                        { "licensingClientProtocolVersion", "1.13" },
+                        { "licensingClientProtocolVersion", HandshakeController.ProtocolVersion },
                         { "machineId", new MachineIdGenerator(p.GetService<IRuntimeInfo>()).GetMachineId(p.GetService<IContextProvider>()) },
                         { "platform", RuntimeInformation.RuntimeIdentifier},
                         { "environment", p.GetService<IRunningOptions>().CurrentEnvironmentInfo.FullName },
