@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using Quabevia.Licensing.Stubs.RemoteServices;
 using Xunit;
@@ -10,37 +9,8 @@ namespace Quabevia.Licensing.Tests.Client;
 /// The cloud licensing commands (GenesisLicensingCommandExecutor) through the program's start,
 /// against the remote stand-in, which refuses every licence call and signs users in.
 /// </summary>
-public class GenesisCommandTests : IClassFixture<GenesisCommandTests.RemoteStandIn>
+public class GenesisCommandTests : IClassFixture<RemoteStandIn>
 {
-    public sealed class RemoteStandIn : IDisposable
-    {
-        readonly string m_DataDir = Directory.CreateTempSubdirectory("standin-").FullName;
-        readonly StandIn m_StandIn;
-
-        public RemoteStandIn()
-        {
-            Port = FreePort();
-            m_StandIn = StandIn.Start(m_DataDir, Port);
-        }
-
-        public int Port { get; }
-
-        public void Dispose()
-        {
-            m_StandIn.Dispose();
-            Directory.Delete(m_DataDir, recursive: true);
-        }
-    }
-
-    internal static int FreePort()
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        return port;
-    }
-
     /// <summary>The user services config pointing every remote service at baseUrl (no trailing slash).</summary>
     internal static string ServicesConfig(string baseUrl) => $$"""
         {
@@ -65,7 +35,7 @@ public class GenesisCommandTests : IClassFixture<GenesisCommandTests.RemoteStand
 
     async Task<ClientProcess.Outcome> Run(string command, string credentials)
     {
-        using var client = new ClientProcess(ServicesConfig($"http://127.0.0.1:{m_StandIn.Port}"));
+        using var client = new ClientProcess(ServicesConfig(m_StandIn.BaseUrl));
         var outcome = await client.RunAsync((command + " " + credentials).Split(' ', StringSplitOptions.RemoveEmptyEntries));
         return outcome with { Output = outcome.Output.Replace("\r", "") };
     }

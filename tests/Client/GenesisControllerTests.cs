@@ -21,12 +21,12 @@ public class ProcessHomeCollection
 /// the editor's access token, against the remote stand-in.
 /// </summary>
 [Collection(nameof(ProcessHomeCollection))]
-public class GenesisControllerTests : IClassFixture<GenesisCommandTests.RemoteStandIn>
+public class GenesisControllerTests : IClassFixture<RemoteStandIn>
 {
     const string Refused = "Forbidden: Refused by local stand-in";
-    readonly GenesisCommandTests.RemoteStandIn m_StandIn;
+    readonly RemoteStandIn m_StandIn;
 
-    public GenesisControllerTests(GenesisCommandTests.RemoteStandIn standIn) => m_StandIn = standIn;
+    public GenesisControllerTests(RemoteStandIn standIn) => m_StandIn = standIn;
 
     [Theory]
     [InlineData("{\"MessageType\":\"GetSeatsRequest\",\"orgId\":\"o1\"}", 403, Refused)]
@@ -73,7 +73,7 @@ public class GenesisControllerTests : IClassFixture<GenesisCommandTests.RemoteSt
                 Environment.SetEnvironmentVariable(name, name == "HOME" ? home : null);
             var config = Path.Combine(home, ".local", "share", "Quabevia", "config", "services-config.json");
             Directory.CreateDirectory(Path.GetDirectoryName(config));
-            File.WriteAllText(config, GenesisCommandTests.ServicesConfig($"http://127.0.0.1:{m_StandIn.Port}"));
+            File.WriteAllText(config, GenesisCommandTests.ServicesConfig(m_StandIn.BaseUrl));
 
             var services = new ServiceCollection();
             DependencyInjection.ConfigureServices(services, new Options(), TextWriter.Null);
@@ -104,16 +104,16 @@ public class GenesisControllerTests : IClassFixture<GenesisCommandTests.RemoteSt
 }
 
 /// <summary>The editor's cloud licensing requests through the running pipe server.</summary>
-public class GenesisPipeTests : IClassFixture<GenesisCommandTests.RemoteStandIn>
+public class GenesisPipeTests : IClassFixture<RemoteStandIn>
 {
-    readonly GenesisCommandTests.RemoteStandIn m_StandIn;
+    readonly RemoteStandIn m_StandIn;
 
-    public GenesisPipeTests(GenesisCommandTests.RemoteStandIn standIn) => m_StandIn = standIn;
+    public GenesisPipeTests(RemoteStandIn standIn) => m_StandIn = standIn;
 
     [Fact]
     public async Task TheEditorsSeatRequestIsAnsweredWithTheRefusalAfterItsAccessToken()
     {
-        using var client = new ClientProcess(GenesisCommandTests.ServicesConfig($"http://127.0.0.1:{m_StandIn.Port}"));
+        using var client = new ClientProcess(GenesisCommandTests.ServicesConfig(m_StandIn.BaseUrl));
         var pipe = "test-" + Guid.NewGuid().ToString("N")[..12];
         using var server = await PipeServerProcess.StartAsync(client, "--namedPipe", pipe);
 

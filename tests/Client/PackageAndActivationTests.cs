@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Xml.Linq;
 using Quabevia.Licensing.Client.Services;
 using Quabevia.Licensing.Client.Services.Package;
@@ -15,15 +14,6 @@ namespace Quabevia.Licensing.Tests.Client;
 public class PackageAndActivationTests
 {
     static string UserDir(ClientProcess client) => Path.Combine(client.Home, ".local", "share", "Quabevia");
-
-    internal static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
 
     [Fact]
     public async Task ActivationRequestAndAlfCarryThisMachinesInfoIdentifiersAndMachineId()
@@ -90,7 +80,7 @@ public class PackageAndActivationTests
     [InlineData(false)]
     public async Task DownloadAclRefusesTheUnsignedListOrAMissingEndpointAndExitsWith4(bool standInRunning)
     {
-        var port = FreePort();
+        var port = Loopback.FreePort();
         var data = Directory.CreateTempSubdirectory("pacl-data-").FullName;
         Directory.CreateDirectory(Path.Combine(data, "pacl"));
         File.WriteAllText(Path.Combine(data, "pacl", "production.xml"),

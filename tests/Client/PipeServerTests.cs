@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.Stubs.Editor;
@@ -91,7 +90,7 @@ public class PipeServerTests
     [Fact]
     public async Task TheOrchestratorReportsTheRefusedFloatingLeases()
     {
-        var port = FreePort();
+        var port = Loopback.FreePort();
         var data = Directory.CreateTempSubdirectory("standin-").FullName;
         using var standIn = StandIn.Start(data, port);
         using var client = new ClientProcess($"{{\"servicesConfigBaseUrl\": \"http://127.0.0.1:9/\", \"licensingServiceBaseUrl\": \"http://127.0.0.1:{port}\", \"licensingServiceTimeoutSec\": 10}}");
@@ -106,14 +105,5 @@ public class PipeServerTests
         Assert.Equal((200, "Failed to acquire floating lease"), ((int)replies[0]["ResponseCode"], (string)replies[0]["ResponseStatus"]));
         Assert.All(replies.Skip(1), r => Assert.Equal((403, "License borrow is not allowed."), ((int)r["ResponseCode"], (string)r["ResponseStatus"])));
         Assert.Equal(0, await server.WaitForExitAsync(k_Timeout));
-    }
-
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }

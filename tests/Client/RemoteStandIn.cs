@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Quabevia.Licensing.Stubs.RemoteServices;
 
 namespace Quabevia.Licensing.Tests.Client;
@@ -17,10 +16,7 @@ public sealed class RemoteStandIn : IDisposable
 
     public RemoteStandIn()
     {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
+        var port = Loopback.FreePort();
         BaseUrl = $"http://127.0.0.1:{port}";
         m_StandIn = StandIn.Start(m_DataDir, port);
     }

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Text;
 
 namespace Quabevia.Licensing.Tests.Genesis
@@ -20,10 +19,7 @@ namespace Quabevia.Licensing.Tests.Genesis
         public LoopbackServer(Func<Received, (int Status, string ContentType, string Body)> answer)
         {
             m_Answer = answer;
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var port = Loopback.FreePort();
             BaseUrl = $"http://127.0.0.1:{port}/";
             m_Listener.Prefixes.Add(BaseUrl);
             m_Listener.Start();

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Net;
-using System.Net.Sockets;
 using Microsoft.Extensions.Logging.Abstractions;
 using OpenTelemetry;
 using Quabevia.Licensing.Analytics;
@@ -20,10 +19,7 @@ public class AnalyticsTests
 
     private static (HttpListener listener, string url) Listen()
     {
-        var socket = new TcpListener(IPAddress.Loopback, 0);
-        socket.Start();
-        var port = ((IPEndPoint)socket.LocalEndpoint).Port;
-        socket.Stop();
+        var port = Loopback.FreePort();
         var listener = new HttpListener();
         var url = $"http://127.0.0.1:{port}/events/";
         listener.Prefixes.Add(url);

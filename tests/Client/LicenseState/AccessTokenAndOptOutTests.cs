@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging.Abstractions;
 using Newtonsoft.Json.Linq;
@@ -29,10 +28,7 @@ public class AccessTokenAndOptOutTests
     [Fact]
     public async Task TheCachedAccessTokenDrivesTheOptOutSyncUntilAnEmptyValueClearsIt()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
+        var port = Loopback.FreePort();
         var data = Directory.CreateTempSubdirectory("standin-").FullName;
         File.WriteAllText(Path.Combine(data, "optout.json"), "{\"optOutStatus\": true}");
         using var standIn = StandIn.Start(data, port);

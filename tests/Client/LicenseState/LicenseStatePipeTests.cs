@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using Newtonsoft.Json.Linq;
 using Quabevia.Licensing.Stubs.Editor;
 using Quabevia.Licensing.Stubs.RemoteServices;
@@ -17,7 +16,7 @@ public class LicenseStatePipeTests
     [Fact]
     public async Task EachRequestGetsTheReplyCodeItsChainComputesAndTheEntitlementsRequestIsAudited()
     {
-        var port = FreePort();
+        var port = Loopback.FreePort();
         var data = Directory.CreateTempSubdirectory("standin-").FullName;
         Directory.CreateDirectory(Path.Combine(data, "config"));
         File.WriteAllText(Path.Combine(data, "config", "production.json"), "{\"RemoteAuditPublisherMaxBatchSize\": 1}");
@@ -70,14 +69,5 @@ public class LicenseStatePipeTests
     {
         for (var i = 0; i < 100 && !condition(); i++)
             await Task.Delay(100);
-    }
-
-    static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
     }
 }
