@@ -12,7 +12,7 @@ public class ContextValidatorTests
 {
     internal static readonly ManualContextProvider k_Machine = new() { { "Legacy.MachineBinding1", "cpu-1" }, { "EnvironmentUser", "alice" } };
 
-    internal static QuabeviaLicenseEntitlementGroup Group(string id, string entitlement = "com.unity.editor", IDictionary<string, string> context = null,
+    internal static QuabeviaLicenseEntitlementGroup Group(string id, string entitlement = EditorEntitlements.UseEditor, IDictionary<string, string> context = null,
         int? fromDays = null, int? toDays = null, int? updateDays = null)
     {
         DateTime? Day(int? days) => days.HasValue ? DateTime.UtcNow.AddDays(days.Value) : null;

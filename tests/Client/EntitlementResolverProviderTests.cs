@@ -35,8 +35,8 @@ public class EntitlementResolverProviderTests
         Assert.Equal(new[] { "FirstLoad: a" }, Update(Group("a")));
         Assert.Empty(Update(Group("a")));
         Assert.Equal(new[] { "EntitlementGroupAdded: b", "EntitlementsAdded: a", "EntitlementsRemoved: a" },
-            Update(Group("a", "com.unity.editor.pro"), Group("b")));
-        var moved = Group("a", "com.unity.editor.pro", new Dictionary<string, string> { { "Legacy.MachineBinding1", "cpu-2" } });
+            Update(Group("a", "com.example.pro"), Group("b")));
+        var moved = Group("a", "com.example.pro", new Dictionary<string, string> { { "Legacy.MachineBinding1", "cpu-2" } });
         Assert.Equal(new[] { "EntitlementGroupRemoved: b", "ValidationErrorsModified: a" },
             Update(moved));
         Assert.Equal(new[] { EntitlementGroupError.LicenseInvalidBindings }, moved.ValidationErrors);

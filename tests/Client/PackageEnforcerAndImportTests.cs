@@ -7,7 +7,10 @@ using Quabevia.Licensing.Client.Services.Package;
 using Quabevia.Licensing.EntitlementResolver.Package.Xml;
 using Quabevia.Licensing.EntitlementResolver.Package.Xml.Schema;
 using Quabevia.Licensing.Ipc.Messages;
+using Quabevia.Licensing.Platform.FileSystem;
 using Quabevia.Licensing.Stubs.RemoteServices;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Quabevia.Licensing.Tests.Client;
@@ -157,5 +160,30 @@ public sealed class PackageEnforcerAndImportTests : IDisposable
 
         // The server keeps running for hours: a client made after the first handlers expired must build too.
         foreach (var name in names) factory.CreateClient(name);
+    }
+
+    /// <summary>A downloaded document whose writing stops half way, as when the process ends.</summary>
+    sealed class InterruptedDocument : JObject
+    {
+        public override void WriteTo(JsonWriter writer, params JsonConverter[] converters)
+        {
+            writer.WriteStartObject();
+            writer.Flush();
+            throw new IOException("The process ended.");
+        }
+    }
+
+    [Fact]
+    public void AnInterruptedCacheWriteLeavesTheCachedDocumentWhole()
+    {
+        var loader = new ClientConfigurationLoader(NullLogger<ClientConfigurationLoader>.Instance, null);
+        var cache = QuabeviaPaths.GetCachedRemoteServicesConfigurationFilePath("production");
+
+        loader.CacheRemoteConfiguration(new InterruptedDocument(), "production");
+        Assert.False(File.Exists(cache));
+        loader.CacheRemoteConfiguration(new JObject { ["licensingServiceBaseUrl"] = "http://127.0.0.1:9/" }, "production");
+        loader.CacheRemoteConfiguration(new InterruptedDocument(), "production");
+
+        Assert.Equal("http://127.0.0.1:9/", (string)JObject.Parse(File.ReadAllText(cache))["licensingServiceBaseUrl"]);
     }
 }

@@ -4,6 +4,7 @@ using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.Stubs.Editor;
 using Quabevia.Licensing.Stubs.RemoteServices;
 using Quabevia.Licensing.Tests.EntitlementResolver;
+using Quabevia.Licensing.EntitlementResolver;
 using Xunit;
 
 namespace Quabevia.Licensing.Tests.Client;
@@ -40,7 +41,7 @@ public class PipeServerTests
 
         var replies = await Exchange(pipe,
             "{\"MessageType\":\"HandshakeRequest\",\"Id\":\"1\",\"ProtocolVersion\":\"1.13\",\"UserAgent\":\"editor/1.0\"}",
-            "{\"MessageType\":\"EntitlementsRequest\",\"Id\":\"2\",\"Entitlements\":[\"com.unity.editor\",\"com.example.other\"]}",
+            "{\"MessageType\":\"EntitlementsRequest\",\"Id\":\"2\",\"Entitlements\":[\"" + EditorEntitlements.UseEditor + "\",\"com.example.other\"]}",
             "{\"MessageType\":\"NoSuchRequest\",\"Id\":\"3\"}",
             "{not json",
             "{\"MessageType\":\"\",\"Id\":\"5\"}");
@@ -52,7 +53,7 @@ public class PipeServerTests
         Assert.False(string.IsNullOrEmpty((string)handshake["MachineId"]));
         var entitlements = replies[1];
         Assert.Equal(("EntitlementsResponse", 200), ((string)entitlements["MessageType"], (int)entitlements["ResponseCode"]));
-        Assert.Equal(new[] { "com.unity.editor", "com.example.other" }, ((JObject)entitlements["Entitlements"]).Properties().Select(p => p.Name));
+        Assert.Equal(new[] { EditorEntitlements.UseEditor, "com.example.other" }, ((JObject)entitlements["Entitlements"]).Properties().Select(p => p.Name));
         Assert.All(((JObject)entitlements["Entitlements"]).Properties(), p => Assert.Equal(JTokenType.Null, p.Value.Type));
         Assert.Equal(new[] { 501, 415, 400 }, replies.Skip(2).Select(r => (int)r["ResponseCode"]));
         Assert.All(replies.Skip(2), r => Assert.Equal("ApiErrorResponse", (string)r["MessageType"]));

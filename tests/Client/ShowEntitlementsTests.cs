@@ -1,5 +1,6 @@
 using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.Tests.EntitlementResolver;
+using Quabevia.Licensing.EntitlementResolver;
 using Xunit;
 
 namespace Quabevia.Licensing.Tests.Client;
@@ -34,7 +35,7 @@ public class ShowEntitlementsTests
             Assert.Contains($"Path: {file}\nStatus: Invalid\n\tvalidation error: License file could not be loaded\n", all.Output.Replace("\r", ""));
         }
         Assert.DoesNotContain(other, all.Output);
-        Assert.DoesNotContain("com.unity.editor", all.Output);
+        Assert.DoesNotContain(EditorEntitlements.UseEditor, all.Output);
         Assert.Equal(0, valid.ExitCode);
         Assert.Equal("No licenses were found.", valid.Output.Trim());
     }

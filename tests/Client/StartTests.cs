@@ -30,6 +30,17 @@ public class StartTests
     }
 
     [Fact]
+    public async Task APollingPeriodThatDoesNotParseKeepsTheDefaultAndTheJobRuns()
+    {
+        using var client = new ClientProcess("{\"servicesConfigBaseUrl\": \"http://127.0.0.1:9/\", \"configurationPollingPeriod\": \"hourly\"}");
+
+        var outcome = await client.RunAsync("--showContext");
+
+        Assert.Equal(0, outcome.ExitCode);
+        Assert.DoesNotContain("unexpected error", outcome.Output + outcome.Error);
+    }
+
+    [Fact]
     public async Task ShowContextPrintsEveryContextValueAndExitsWithZero()
     {
         using var client = new ClientProcess();

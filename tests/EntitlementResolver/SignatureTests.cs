@@ -7,6 +7,7 @@ using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.EntitlementResolver.Package.Xml;
 using Quabevia.Licensing.EntitlementResolver.Ulf;
 using Quabevia.Licensing.EntitlementResolver.Xml;
+using Quabevia.Licensing.EntitlementResolver;
 using Xunit;
 using LicenseXml = Quabevia.Licensing.EntitlementResolver.License.Xml.Schema;
 using PackageXml = Quabevia.Licensing.EntitlementResolver.Package.Xml.Schema;
@@ -34,7 +35,7 @@ public class SignatureTests
     {
         var license = new LicenseXml.License { Id = "Terms", Version = "1" };
         var group = new LicenseXml.EntitlementGroup { Id = "group", Context = new LicenseXml.Context() };
-        group.Entitlements.Add(new LicenseXml.Entitlement { Id = "com.unity.editor" });
+        group.Entitlements.Add(new LicenseXml.Entitlement { Id = EditorEntitlements.UseEditor });
         license.EntitlementGroups.Add(group);
         return license;
     }

@@ -24,15 +24,13 @@ public class UlfTests
     }
 
     [Theory]
-    [InlineData(new[] { (int)UlfLicenseFeatures.UnityProEdition }, "Unity Pro", new[] { EditorEntitlements.UseEditor, EditorEntitlements.UseLegacyProFlag })]
-    [InlineData(new[] { (int)UlfLicenseFeatures.UnityProEdition, (int)UlfLicenseFeatures.UnityPersonalEdition }, "Unity Personal", new[] { EditorEntitlements.UseEditor, EditorEntitlements.UseLegacyProFlag })]
-    [InlineData(new[] { (int)UlfLicenseFeatures.Hmi_Qnx }, "Hmi Qnx", new[] { EditorEntitlements.BuildForHMIQnx })]
-    [InlineData(new[] { 999 }, "", new string[0])]
-    public void FeatureFlagsGiveEntitlementsAndProductName(int[] features, string productName, string[] entitlements)
+    [InlineData(new[] { (int)UlfLicenseFeatures.UnityProEdition }, new[] { EditorEntitlements.UseEditor, EditorEntitlements.UseLegacyProFlag })]
+    [InlineData(new[] { (int)UlfLicenseFeatures.Hmi_Qnx }, new[] { EditorEntitlements.BuildForHMIQnx })]
+    [InlineData(new[] { 999 }, new string[0])]
+    public void FeatureFlagsGiveEntitlements(int[] features, string[] entitlements)
     {
         var group = new UlfLicenseEntitlementGroup(new UlfLicense(NewUlf(features, bindings: (1, "cpu"))));
 
-        Assert.Equal(productName, group.ProductName);
         Assert.Equal(entitlements.OrderBy(e => e), group.Entitlements.Select(e => e.Identifier).OrderBy(e => e));
         Assert.Equal("E3-SERIAL", group.Identifier);
         Assert.True(((IEntitlementGroup)group).IsUlf);

@@ -131,13 +131,17 @@ namespace Quabevia.Licensing.Client.Configuration
                     directory.Create();
                 }
 
-                // FileMode.Create truncates any existing file. FileShare.Read lets readers open
-                // the file while it is being written.
-                using var fileStream = File.Open(cachedRemoteConfigFilePath, FileMode.Create, FileAccess.Write, FileShare.Read);
-                using var streamWriter = new StreamWriter(fileStream);
-                using var writer = new JsonTextWriter(streamWriter) { Formatting = Formatting.Indented };
+                // Written to a temporary file beside the cache and then moved over it, so a process
+                // that ends mid-write leaves the previous cache (or none), never a partial file.
+                var temporaryFilePath = cachedRemoteConfigFilePath + ".tmp";
+                using (var fileStream = File.Open(temporaryFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                using (var streamWriter = new StreamWriter(fileStream))
+                using (var writer = new JsonTextWriter(streamWriter) { Formatting = Formatting.Indented })
+                {
+                    remoteJsonConfiguration.WriteTo(writer);
+                }
 
-                remoteJsonConfiguration.WriteTo(writer);
+                File.Move(temporaryFilePath, cachedRemoteConfigFilePath, true);
 
                 m_Logger.LogInformation("Quabevia remote config is updated: \"{CachedRemoteConfigFilePath}\"", cachedRemoteConfigFilePath);
             }

@@ -79,8 +79,9 @@ namespace Quabevia.Licensing.Client.Configuration
             // The polling period is overridden only when the key holds a string that TimeSpan
             // parses, e.g. "00:30:00" for thirty minutes instead of one hour.
             if(TryGetConfiguration<string>(ConfigurationPollingPeriodJsonPropertyName, out var configFrequencyStr) &&
-               TimeSpan.TryParse(configFrequencyStr, out m_TimerPeriod))
+               TimeSpan.TryParse(configFrequencyStr, out var configuredPeriod))
             {
+                m_TimerPeriod = configuredPeriod;
                 m_Logger.LogInformation("Configuration polling period is set manually to: \"{TimerPeriod:g}\"", m_TimerPeriod);
             }
             

@@ -47,7 +47,8 @@ namespace Quabevia.Licensing.Client.Services
 
             foreach (var id in entitlementGroupIds)
             {
-                var group = groups.FirstOrDefault(g => g.IdentifierEquals(id));
+                // A refused licence file grants nothing and is no seat, so it cannot be returned.
+                var group = groups.FirstOrDefault(g => g is not RefusedLicenseFileEntitlementGroup && g.IdentifierEquals(id));
                 var result = group == null
                     ? Result.Fail(404, GroupNotFound, id)
                     : await ReturnEntitlementGroup(id, group);

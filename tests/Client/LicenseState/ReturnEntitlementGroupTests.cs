@@ -5,6 +5,7 @@ using Quabevia.Licensing.Client;
 using Quabevia.Licensing.Client.Communication;
 using Quabevia.Licensing.Client.Services;
 using Quabevia.Licensing.Client.Services.Licensing;
+using Quabevia.Licensing.EntitlementResolver;
 using Quabevia.Licensing.EntitlementResolver.License.Xml.Schema;
 using Quabevia.Licensing.Genesis.Models;
 using Quabevia.Licensing.Infrastructure;
@@ -74,12 +75,15 @@ public class ReturnEntitlementGroupTests
         var home = Directory.CreateTempSubdirectory("return-groups-").FullName;
         var floatingFile = Path.Combine(home, "floating.xml");
         File.WriteAllText(floatingFile, "<License/>");
+        var refusedFile = Path.Combine(home, "refused.xml");
+        File.WriteAllText(refusedFile, "<License/>");
         var issuers = new Issuers();
         var resolver = new FakeResolverProvider(
             Groups.Make("floating-ok", LicenseType.Floating, floatingFile, "accepted"),
             Groups.Make("borrow-refused", LicenseType.Borrow, leaseToken: "unknown"),
             Groups.Make("seat-ok", LicenseType.Assigned),
-            Groups.Make("seat-gone", LicenseType.Assigned));
+            Groups.Make("seat-gone", LicenseType.Assigned),
+            new RefusedLicenseFileEntitlementGroup(refusedFile, EntitlementGroupError.LicenseParsingSignatureError));
         var services = new ServiceCollection()
             .AddLogging()
             .AddSingleton<IEntitlementResolverProvider>(resolver)
@@ -89,7 +93,7 @@ public class ReturnEntitlementGroupTests
             .AddMultiClientPipeServer()
             .BuildServiceProvider();
         var mapper = services.CreateScope().ServiceProvider.GetRequiredService<IControllerMapper>();
-        string[] ids = ["floating-ok", "borrow-refused", "seat-ok", "seat-gone", "unknown-group"];
+        string[] ids = ["floating-ok", "borrow-refused", "seat-ok", "seat-gone", "unknown-group", refusedFile];
 
         var v2 = (ReturnEntitlementGroupResponseV2)mapper.GetController("ReturnEntitlementGroupRequestV2", new PipeContext())
             .HandleRequest(new ReturnEntitlementGroupRequestV2 { EntitlementGroupIds = ids.ToList() });
@@ -99,13 +103,15 @@ public class ReturnEntitlementGroupTests
         Assert.Equal(207, v2.ResponseCode);
         Assert.Equal("Could not return every entitlement group.", v2.ResponseStatus);
         Assert.Equal(ids, v2.Results.Select(r => r.Id));
-        Assert.Equal([200, 502, 200, 404, 404], v2.Results.Select(r => r.StatusCode));
+        Assert.Equal([200, 502, 200, 404, 404, 404], v2.Results.Select(r => r.StatusCode));
         Assert.Equal("Failed to return borrow lease: Lease token not found.", v2.Results[1].Message);
         Assert.Equal("Entitlement group not found.", v2.Results[4].Message);
         Assert.Contains("floating accepted", issuers.Calls);
         Assert.Contains("borrow unknown", issuers.Calls);
         Assert.Contains("seat seat-gone", issuers.Calls);
+        Assert.DoesNotContain(issuers.Calls, call => call.EndsWith(refusedFile));
         Assert.False(File.Exists(floatingFile));
+        Assert.True(File.Exists(refusedFile));
         Assert.True(resolver.Updates >= 1);
 
         Assert.Equal(207, v1.ResponseCode);
