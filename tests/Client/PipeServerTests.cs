@@ -1,6 +1,5 @@
 using System.Net;
 using Newtonsoft.Json.Linq;
-using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.Stubs.Editor;
 using Quabevia.Licensing.Stubs.RemoteServices;
 using Quabevia.Licensing.Tests.EntitlementResolver;
@@ -23,8 +22,8 @@ public class PipeServerTests
         (await Editor.Exchange(pipe, messages, k_Timeout)).Select(JObject.Parse).ToList();
 
     /// <summary>
-    /// One editor session: the handshake, an entitlements request that a refused licence (signed
-    /// with the test's own key) cannot grant, and the three error replies; when the editor
+    /// One editor session: the handshake, an entitlements request that a refused (unsigned) licence
+    /// cannot grant, and the three error replies; when the editor
     /// disconnects, the server shuts down by itself.
     /// </summary>
     [Fact]
@@ -32,10 +31,7 @@ public class PipeServerTests
     {
         using var client = new ClientProcess();
         var licenses = Directory.CreateDirectory(Path.Combine(client.Home, ".local", "share", "Quabevia", "licenses")).FullName;
-        using (var stream = File.Create(Path.Combine(licenses, "refused.xml")))
-        {
-            SignatureTests.NewLicense().WriteToStream(SignatureTests.NewCertificate("test signer"), stream);
-        }
+        SignatureTests.Document("license").Save(Path.Combine(licenses, "refused.xml"));
         var pipe = NewPipeName();
         using var server = await PipeServerProcess.StartAsync(client, "--namedPipe", pipe);
 

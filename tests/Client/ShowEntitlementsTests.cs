@@ -1,4 +1,3 @@
-using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.Tests.EntitlementResolver;
 using Quabevia.Licensing.EntitlementResolver;
 using Xunit;
@@ -8,8 +7,8 @@ namespace Quabevia.Licensing.Tests.Client;
 public class ShowEntitlementsTests
 {
     /// <summary>
-    /// The certificate store holds no vendor certificate, so a licence signed with the test's own
-    /// key and an unsigned ULF are both refused: --showAllEntitlements lists each with the reason,
+    /// The certificate store holds no vendor certificate, so a licence and a ULF are both refused:
+    /// --showAllEntitlements lists each with the reason,
     /// --showEntitlements lists nothing, and a file of another type is skipped.
     /// </summary>
     [Fact]
@@ -17,10 +16,7 @@ public class ShowEntitlementsTests
     {
         using var client = new ClientProcess();
         var license = Path.Combine(client.Home, "a.xml");
-        using (var stream = File.Create(license))
-        {
-            SignatureTests.NewLicense().WriteToStream(SignatureTests.NewCertificate("test signer"), stream);
-        }
+        SignatureTests.Document("license").Save(license);
         var ulf = Path.Combine(client.Home, "b.ulf");
         SignatureTests.NewUlf().ToXmlDocument().Save(ulf);
         var other = Path.Combine(client.Home, "c.txt");

@@ -3,19 +3,19 @@ using System.Xml.Schema;
 using Quabevia.Licensing.EntitlementResolver.ActivationLicenseFile.Xml.Schema;
 using Quabevia.Licensing.EntitlementResolver.License.Xml;
 using Quabevia.Licensing.EntitlementResolver.Package.Xml;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 using LicenseXml = Quabevia.Licensing.EntitlementResolver.License.Xml.Schema;
+using PackageXml = Quabevia.Licensing.EntitlementResolver.Package.Xml.Schema;
 
 namespace Quabevia.Licensing.Tests.EntitlementResolver;
 
 /// <summary>
-/// The writers sign and then validate against the embedded schemas, so a document that breaks
-/// its schema is never written.
+/// Each document is checked against its embedded schema (and its model checks) before it is
+/// written or read, so a document that breaks them is refused.
 /// </summary>
 public class SchemaTests
 {
-    private static readonly System.Security.Cryptography.X509Certificates.X509Certificate2 k_OwnKey = SignatureTests.NewCertificate("schema signer");
-
     [Theory]
     [InlineData("license without Version", typeof(XmlSchemaValidationException))]
     [InlineData("license with an empty entitlement group list", typeof(InvalidDataException))]
@@ -24,18 +24,20 @@ public class SchemaTests
     [InlineData("ulf without MachineID", typeof(XmlSchemaValidationException))]
     public void DocumentsBreakingTheirSchemaAreRefused(string document, Type error)
     {
-        using var stream = new MemoryStream();
-        Action write = document switch
+        var license = SignatureTests.NewLicense();
+        var pacl = SignatureTests.NewPacl();
+        var delegation = SignatureTests.NewDelegation();
+        var ulf = SignatureTests.NewUlf();
+        Action validate = document switch
         {
-            "license without Version" => () => { var l = SignatureTests.NewLicense(); l.Version = null; l.WriteToStream(k_OwnKey, stream); },
-            "license with an empty entitlement group list" => () => { var l = SignatureTests.NewLicense(); l.EntitlementGroups.Clear(); l.WriteToStream(k_OwnKey, stream); },
-            "pacl without Version" => () => { var p = SignatureTests.NewPacl(); p.Version = null; p.WriteToStream(k_OwnKey, stream); },
-            "delegation without OrganizationId" => () => { var d = SignatureTests.NewDelegation(); d.OrganizationId = null; d.WriteToStream(k_OwnKey, stream); },
-            _ => () => { var u = SignatureTests.NewUlf(); u.License.MachineID = null; new UlfLicenseXmlSchemaValidator(null).ValidateSchema(u.ToXmlDocument()); },
+            "license without Version" => () => { license.Version = null; new LicenseXmlSchemaValidator(null).ValidateSchema(SignatureTests.Serialize(new LicenseXml.Root { License = license })); },
+            "license with an empty entitlement group list" => () => { license.EntitlementGroups.Clear(); new LicenseXmlSchemaValidator(null).ValidateSchema(SignatureTests.Serialize(new LicenseXml.Root { License = license })); },
+            "pacl without Version" => () => { pacl.Version = null; new PackagesXmlSchemaValidator((X509Certificate2)null).ValidateSchema(SignatureTests.Serialize(new PackageXml.Root { PackageAccessControlList = pacl })); },
+            "delegation without OrganizationId" => () => { delegation.OrganizationId = null; new SigningDelegationXmlSchemaValidator(null).ValidateSchema(SignatureTests.Serialize(new LicenseXml.LicenseSigningDelegation { SigningDelegation = delegation })); },
+            _ => () => { ulf.License.MachineID = null; new UlfLicenseXmlSchemaValidator(null).ValidateSchema(ulf.ToXmlDocument()); },
         };
 
-        Assert.Throws(error, write);
-        Assert.Equal(0, stream.Length);
+        Assert.Throws(error, validate);
     }
 
     [Fact]
