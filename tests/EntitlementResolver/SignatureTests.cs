@@ -52,17 +52,13 @@ public class SignatureTests
     }
 
     /// <summary>The document as its writer serializes it, before signing.</summary>
-    internal static XmlDocument Document(string format)
+    internal static XmlDocument Document(string format) => format switch
     {
-        object root = format switch
-        {
-            "license" => new LicenseXml.Root { License = NewLicense() },
-            "pacl" => new PackageXml.Root { PackageAccessControlList = NewPacl() },
-            "delegation" => new LicenseXml.LicenseSigningDelegation { SigningDelegation = NewDelegation() },
-            _ => null,
-        };
-        return root == null ? NewUlf().ToXmlDocument() : Serialize(root);
-    }
+        "license" => Serialize(new LicenseXml.Root { License = NewLicense() }),
+        "pacl" => Serialize(new PackageXml.Root { PackageAccessControlList = NewPacl() }),
+        "delegation" => Serialize(new LicenseXml.LicenseSigningDelegation { SigningDelegation = NewDelegation() }),
+        _ => NewUlf().ToXmlDocument(),
+    };
 
     internal static XmlDocument Serialize(object root)
     {
