@@ -14,12 +14,12 @@ namespace Quabevia.Licensing.Logging.Log4Net
         /// </summary>
         public static ILoggingBuilder AddLog4Net([NotNull] this ILoggingBuilder builder, [NotNull] Action<Log4NetProviderBuilder> defaultBuilder, string repositoryName = null)
         {
+            // Read here, not in the factory lambda, so it names the caller of AddLog4Net rather
+            // than whoever resolves the provider.
+            var callingAssembly = Assembly.GetCallingAssembly();
             builder.Services.AddSingleton<ILoggerProvider>(_ =>
             {
-                // Assembly.GetCallingAssembly is evaluated inside the factory lambda, so it
-                // reports whoever invokes the lambda at resolve time, not the caller of
-                // AddLog4Net.
-                var providerBuilder = CreateLog4NetProviderBuilder(repositoryName, Assembly.GetCallingAssembly());
+                var providerBuilder = CreateLog4NetProviderBuilder(repositoryName, callingAssembly);
                 defaultBuilder?.Invoke(providerBuilder);
                 return providerBuilder.ToLogProvider();
             });
@@ -34,9 +34,10 @@ namespace Quabevia.Licensing.Logging.Log4Net
         public static ILoggingBuilder AddLog4NetFromConfigOrDefault([NotNull] this ILoggingBuilder builder, [NotNull] string log4NetConfigFile,
             Action<Log4NetProviderBuilder> defaultBuilder, string repositoryName = null)
         {
+            var callingAssembly = Assembly.GetCallingAssembly();
             builder.Services.AddSingleton<ILoggerProvider>(_ =>
             {
-                var providerBuilder = CreateLog4NetProviderBuilder(repositoryName, Assembly.GetCallingAssembly());
+                var providerBuilder = CreateLog4NetProviderBuilder(repositoryName, callingAssembly);
                 if (!providerBuilder.TryLoadConfig(log4NetConfigFile))
                 {
                     defaultBuilder?.Invoke(providerBuilder);

@@ -33,19 +33,19 @@ namespace Quabevia.Licensing.Analytics
         /// <summary>
         /// 遥测配置键名，该键名的值标识完全关闭遥测服务。
         /// </summary>
-        public const string IsAnalyticsDisabledConfigKey = "Analytics::IsDisabled";
+        public const string IsAnalyticsDisabledConfigKey = "Analytics:IsDisabled";
         private const bool k_IsAnalyticsDisabledDefault = false;
         
         /// <summary>
         /// 遥测配置键名，该键名的值标识关闭遥测服务。但是仍受免关闭清单过滤机制影响。
         /// </summary>
-        public const string IsAnalyticsOptedOutConfigKey = "Analytics::OptOut";
+        public const string IsAnalyticsOptedOutConfigKey = "Analytics:OptOut";
         private const bool k_IsAnalyticsOptedOutDefault = false;
         
         /// <summary>
         /// Telemetry URL 关键字。
         /// </summary>
-        public const string BigQueryExportUrlConfigKey = "Analytics::BigQueryExportUrl";
+        public const string BigQueryExportUrlConfigKey = "Analytics:BigQueryExportUrl";
         private const string k_BigQueryExportUrlDefault = "https://cdp.telemetry.example/v1/events";
 
         public AnalyticConfiguration(IConfiguration config)

@@ -21,6 +21,8 @@ namespace Quabevia.Licensing.Analytics
         private static bool s_IsInitialized = false;
         private static ConcurrentBag<Func<AnalyticEventBase>> s_EventsToSendAfterInitialization = new ConcurrentBag<Func<AnalyticEventBase>>();
         private static bool s_SendEventBeforeInitialization = true;
+        private static readonly object s_ReplayLock = new object();
+        private readonly EventHandler m_ProcessExitHandler;
 
         private static ActivitySource Source { get; set; }
         private static ActivityTraceId CorrelationId { get; set; }
@@ -32,9 +34,9 @@ namespace Quabevia.Licensing.Analytics
             Source = new ActivitySource(sourceName, s_AnalyticVersion.ToString());
             CorrelationId = correlationId;
             m_TracerProvider = tracerProvider;
-            // The handler is never removed, so each constructed service adds another flush at
-            // process exit.
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => FlushAndShutDown();
+            // Dispose removes the handler, so a disposed service is not flushed at process exit.
+            m_ProcessExitHandler = (sender, e) => FlushAndShutDown();
+            AppDomain.CurrentDomain.ProcessExit += m_ProcessExitHandler;
             s_IsInitialized = true;
         }
 
@@ -44,7 +46,17 @@ namespace Quabevia.Licensing.Analytics
         /// </summary>
         public static void SendEventAfterInitialization(Func<AnalyticEventBase> e)
         {
-            s_EventsToSendAfterInitialization.Add(e);
+            // Once the replay has run, nothing would send a queued event, so it is sent at once.
+            lock (s_ReplayLock)
+            {
+                if (s_SendEventBeforeInitialization)
+                {
+                    s_EventsToSendAfterInitialization.Add(e);
+                    return;
+                }
+            }
+
+            e()?.Send();
         }
         
         /// <summary>
@@ -65,18 +77,22 @@ namespace Quabevia.Licensing.Analytics
             // recorded; the flag is reset only by Dispose.
             if (ret != null && s_SendEventBeforeInitialization)
             {
-                s_SendEventBeforeInitialization = false;
-
-                foreach (var e in s_EventsToSendAfterInitialization)
+                // Checked again under the lock, so only one thread replays the queue.
+                lock (s_ReplayLock)
                 {
-                    // Each replayed event creates its own activity via StartActivity, but the flag
-                    // is already false, so this does not recurse into the replay.
-                    e()?.Send();
+                    if (!s_SendEventBeforeInitialization)
+                        return ret;
+
+                    s_SendEventBeforeInitialization = false;
                 }
 
-                // Events added to the bag while it is being iterated may be cleared without being
-                // sent.
-                s_EventsToSendAfterInitialization.Clear();
+                // Each replayed event creates its own activity via StartActivity, but the flag
+                // is already false, so this does not recurse into the replay. Each event is
+                // taken out as it is sent, so no event leaves the bag unsent.
+                while (s_EventsToSendAfterInitialization.TryTake(out var e))
+                {
+                    e()?.Send();
+                }
             }
 
             return ret;
@@ -132,6 +148,7 @@ namespace Quabevia.Licensing.Analytics
             // The provider gets at most 500 ms to dispose; after that the static state is reset
             // even if disposal is still running.
             s_EventsToSendAfterInitialization.Clear();
+            AppDomain.CurrentDomain.ProcessExit -= m_ProcessExitHandler;
             
             // give some space but moves on when the host editor is getting interrupted.
             Task.WaitAny(Task.Run(() => m_TracerProvider?.Dispose()), Task.Delay(500));

@@ -36,10 +36,13 @@ namespace Quabevia.Licensing.EntitlementContext
                 switch (key)
                 {
                     case UserKeyName:
-                        value = UserPrincipal.Current.UserPrincipalName;
+                        using (var user = UserPrincipal.Current)
+                        using (user.Context)
+                            value = user.UserPrincipalName;
                         return true;
                     case DomainKeyName:
-                        value = Domain.GetCurrentDomain().Name;
+                        using (var domain = Domain.GetCurrentDomain())
+                            value = domain.Name;
                         return true;
                     default:
                         value = null;

@@ -31,6 +31,8 @@ namespace Quabevia.Licensing.EntitlementContext
         private readonly ReaderWriterLockSlim m_CacheLock = new ReaderWriterLockSlim();
 
         private IDictionary<string, string> m_ContextCache;
+        private readonly object m_DisposeLock = new object();
+        private bool m_Disposed;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="CachedContextProvider"/> class.
@@ -79,17 +81,25 @@ namespace Quabevia.Licensing.EntitlementContext
                 }
             }
 
-            try
+            // Dispose takes the same monitor, so a refresh that ends after it leaves the disposed
+            // lock and timer alone.
+            lock (m_DisposeLock)
             {
-                m_CacheLock.EnterWriteLock();
-                m_ContextCache = newCache;
-            }
-            finally
-            {
-                m_CacheLock.ExitWriteLock();
-                // A period of -1 ms disables periodic signalling. The next refresh is scheduled
-                // only once this one has finished, so refreshes never overlap.
-                m_CacheTimer.Change(m_InvalidationPeriod, TimeSpan.FromMilliseconds(-1));
+                if (m_Disposed)
+                    return;
+
+                try
+                {
+                    m_CacheLock.EnterWriteLock();
+                    m_ContextCache = newCache;
+                }
+                finally
+                {
+                    m_CacheLock.ExitWriteLock();
+                    // A period of -1 ms disables periodic signalling. The next refresh is scheduled
+                    // only once this one has finished, so refreshes never overlap.
+                    m_CacheTimer.Change(m_InvalidationPeriod, TimeSpan.FromMilliseconds(-1));
+                }
             }
         }
 
@@ -137,8 +147,12 @@ namespace Quabevia.Licensing.EntitlementContext
         public void Dispose()
         {
             // Only the timer and lock are disposed here; the wrapped provider is left alone.
-            m_CacheTimer?.Dispose();
-            m_CacheLock?.Dispose();
+            lock (m_DisposeLock)
+            {
+                m_Disposed = true;
+                m_CacheTimer?.Dispose();
+                m_CacheLock?.Dispose();
+            }
         }
     }
 }

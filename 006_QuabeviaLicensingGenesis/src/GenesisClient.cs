@@ -233,8 +233,10 @@ namespace Quabevia.Licensing.Genesis
             try
             {
                 var serializer = new XmlSerializer(typeof(TResponse));
+                // The reply stream is read here and disposed, which frees its connection.
+                using var responseStream = response.Value;
                 // On success, the result keeps the HTTP status code of the reply.
-                return Result.Ok(serializer.Deserialize(response.Value) as TResponse, response.Code);
+                return Result.Ok(serializer.Deserialize(responseStream) as TResponse, response.Code);
             }
             catch (Exception e)
             {
@@ -251,12 +253,11 @@ namespace Quabevia.Licensing.Genesis
         {
             try
             {
-                // Headers are held on the HttpClient, not on the request, so they are cleared
-                // first to drop the test header and the token left by an earlier call.
-                m_HttpClient.DefaultRequestHeaders.Clear();
+                // Headers are set on the request, not on the shared HttpClient, so concurrent calls
+                // do not see each other's test header or token.
                 if (customizeHeader)
                 {
-                    m_HttpClient.DefaultRequestHeaders.Add(k_TestClientHeader, "true");
+                    request.Headers.Add(k_TestClientHeader, "true");
                 }
 
                 if (requiresToken)
@@ -267,7 +268,7 @@ namespace Quabevia.Licensing.Genesis
                         // A token failure is reported as 401 without contacting the service.
                         return Result.Fail<T>(401, token.Error);
                     }
-                    m_HttpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token.Value.AccessToken);
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.Value.AccessToken);
                 }
 
                 // ResponseHeadersRead returns as soon as the headers arrive, so a Stream result is
@@ -288,7 +289,7 @@ namespace Quabevia.Licensing.Genesis
                             try
                             {
                                 var problem = JsonConvert.DeserializeObject<ProblemDetails>(contentString);
-                                if (!string.IsNullOrWhiteSpace(problem.Title + problem.Detail))
+                                if (!string.IsNullOrWhiteSpace(problem?.Title + problem?.Detail))
                                 {
                                     return Result.Fail<T>(problem.Extensions.ContainsKey("errorCode")
                                         ? int.Parse(problem.Extensions["errorCode"].ToString())
@@ -309,7 +310,7 @@ namespace Quabevia.Licensing.Genesis
                                 var errorMessage = JsonConvert.DeserializeObject<ErrorMessage>(contentString);
                                 // Used only when FullMessages has entries; otherwise the generic
                                 // message with the raw body is returned.
-                                if (errorMessage.FullMessages?.Length > 0)
+                                if (errorMessage?.FullMessages?.Length > 0)
                                 {
                                     int errorCode = (int)response.StatusCode;
                                     // Only the transaction call maps the message text to

@@ -52,6 +52,7 @@ namespace Quabevia.Licensing.Client
         /// connect and disconnect events can arrive on different threads.
         /// </summary>
         int m_ConnectionCount;
+        readonly object m_ConnectionLock = new object();
 
         public WaitHandle Started => m_Started;
 
@@ -164,16 +165,14 @@ namespace Quabevia.Licensing.Client
 
                 m_Output.WriteLine("Starting IPC server.");
 
+                // Handlers are attached before Start, so every client that connects is counted.
+                m_Server.PipeConnected += OnClientConnected;
+                m_Server.PipeDisconnected += OnClientDisconnected;
+
                 m_Server.Start();
                 m_NotificationServer.Start();
 
                 m_Output.WriteLine($"Waiting for clients to connect on {fullPath}, press Ctrl-C to exit.");
-
-                // Handlers are attached after Start, so a client that connects in between is not
-                // counted; the exit timer is never armed for it, and its disconnect takes the
-                // count below zero.
-                m_Server.PipeConnected += OnClientConnected;
-                m_Server.PipeDisconnected += OnClientDisconnected;
 
                 // Notify any subscribers that the server has been initialized and started
                 m_Started.Set();
@@ -197,11 +196,9 @@ namespace Quabevia.Licensing.Client
             }
             finally
             {
-                // If a factory or the first Create throws, the server fields are still null here
-                // and Dispose throws a NullReferenceException that replaces the original
-                // exception.
-                m_Server.Dispose();
-                m_NotificationServer.Dispose();
+                // If a factory throws, a server field is still null here and is skipped.
+                m_Server?.Dispose();
+                m_NotificationServer?.Dispose();
 
                 m_Orchestrator.Dispose();
                 m_PackageEnforcer.Dispose();
@@ -214,8 +211,13 @@ namespace Quabevia.Licensing.Client
 
         void OnClientConnected(object sender, IPipeHandler pipeHandler)
         {
-            Interlocked.Increment(ref m_ConnectionCount);
-            StopExitTimer();
+            // Connect and disconnect each change the count and the timer under one lock, so the
+            // timer is never armed after a client has connected.
+            lock (m_ConnectionLock)
+            {
+                Interlocked.Increment(ref m_ConnectionCount);
+                StopExitTimer();
+            }
         }
 
         public MultiClientPipeServer Server => m_Server;
@@ -224,12 +226,15 @@ namespace Quabevia.Licensing.Client
         {
             // Only the transition to zero arms the timer; a count already below zero, or one
             // connection among several, leaves it stopped.
-            if (Interlocked.Decrement(ref m_ConnectionCount) == 0)
+            lock (m_ConnectionLock)
             {
-                string autoShutdownMessage = TryStartExitTimer()
-                    ? "Starting licensing client's exit timer"
-                    : "Auto shutdown is disabled";
-                m_Logger.LogInformation("{AutoShutdownMessage}", autoShutdownMessage);
+                if (Interlocked.Decrement(ref m_ConnectionCount) == 0)
+                {
+                    string autoShutdownMessage = TryStartExitTimer()
+                        ? "Starting licensing client's exit timer"
+                        : "Auto shutdown is disabled";
+                    m_Logger.LogInformation("{AutoShutdownMessage}", autoShutdownMessage);
+                }
             }
         }
 

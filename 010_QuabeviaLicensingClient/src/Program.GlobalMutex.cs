@@ -70,10 +70,10 @@ namespace Quabevia.Licensing.Client
         {
             m_ThreadStarted.Dispose();
             // Wakes the worker so it releases the mutex; Join then waits until the release has
-            // happened on that same thread.
+            // happened on that same thread, and only then is the event it waits on disposed.
             m_ResumeThread.Set();
-            m_ResumeThread.Dispose();
             m_AcquireMutexThread.Join();
+            m_ResumeThread.Dispose();
         }
     }
 }

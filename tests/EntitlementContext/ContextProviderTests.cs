@@ -58,6 +58,38 @@ public class ContextProviderTests
         Assert.Throws<ArgumentOutOfRangeException>(() => new CachedContextProvider(source, TimeSpan.FromSeconds(1)));
     }
 
+    // Blocks every enumeration of its keys after the first until the test releases it.
+    sealed class HeldProvider : IContextProvider
+    {
+        public readonly ManualResetEventSlim Entered = new(), Release = new();
+        int m_Calls;
+        public Guid ContextId { get; } = Guid.NewGuid();
+        public IEnumerable<string> Keys
+        {
+            get
+            {
+                if (Interlocked.Increment(ref m_Calls) > 1) { Entered.Set(); Release.Wait(); }
+                return new[] { "A" };
+            }
+        }
+        public bool TryGetValue(string key, out string value) { value = "1"; return true; }
+    }
+
+    [Fact]
+    public async Task ARefreshThatEndsAfterDisposeDoesNotThrow()
+    {
+        var source = new HeldProvider();
+        var cached = new CachedContextProvider(source);
+
+        // The refresh runs as the timer runs it, on a pool thread, and is held inside the source.
+        var refresh = Task.Run(() => cached.UpdateCache());
+        source.Entered.Wait();
+        cached.Dispose();
+        source.Release.Set();
+
+        await refresh;
+    }
+
     [Fact]
     public void EnvironmentProviderReportsUserDomainAndHost()
     {

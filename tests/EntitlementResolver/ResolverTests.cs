@@ -68,6 +68,17 @@ public class ResolverTests
     }
 
     [Fact]
+    public void AnEntitlementFoundInTwoGroupsUnderAnotherCaseIsReturnedOnce()
+    {
+        var resolver = new QuabeviaLicenseResolver(new List<QuabeviaLicense>
+        {
+            License("a.xml", new[] { Group("first", "ent.a"), Group("second", "ENT.A") }),
+        }, new ContextOf(new()));
+
+        Assert.Single(resolver.FindActiveEntitlements("ent.a", "ENT.A"));
+    }
+
+    [Fact]
     public void DuplicatedGroupIdsKeepIdenticalCopiesOnce()
     {
         // Both files name the same projects, so copies of "same" are identical; "differs" is not.

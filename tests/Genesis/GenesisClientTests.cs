@@ -84,6 +84,39 @@ namespace Quabevia.Licensing.Tests.Genesis
             Assert.Equal(cleared ? 1 : 2, server.Requests.Count);
         }
 
+        /// <summary>Holds the first token request until the test releases it.</summary>
+        sealed class HeldTokenProvider : IAuthenticationTokenProvider
+        {
+            public readonly TaskCompletionSource Release = new();
+            int m_Calls;
+
+            public async Task<Result<AuthenticationToken>> GetAuthToken()
+            {
+                if (Interlocked.Increment(ref m_Calls) == 1)
+                    await Release.Task;
+                return Result.Ok(new AuthenticationToken { AccessToken = "tok" });
+            }
+
+            public void ClearAuthToken() { }
+        }
+
+        [Fact]
+        public async Task Concurrent_calls_keep_their_own_headers()
+        {
+            using var server = new LoopbackServer(_ => (200, "application/json", "{}"));
+            var provider = new HeldTokenProvider();
+            var client = new GenesisClient(new HttpClient(), Config(server.BaseUrl), provider);
+
+            // The first call waits for its token while a second call, without the test header, goes out.
+            var first = client.GetUserInfo(customizeHeader: true);
+            await client.GetUserInfo();
+            provider.Release.SetResult();
+            await first;
+
+            Assert.Equal(new string[] { null, "true" }, server.Requests.Select(r => r.TestClient));
+            Assert.All(server.Requests, r => Assert.Equal("Bearer tok", r.Authorization));
+        }
+
         [Fact]
         public async Task Seats_reply_deserializes()
         {

@@ -8,7 +8,7 @@ namespace Quabevia.Licensing.Tests.Genesis
     /// </summary>
     sealed class LoopbackServer : IDisposable
     {
-        public record Received(string Method, string PathAndQuery, string Authorization, string ContentType, string Body);
+        public record Received(string Method, string PathAndQuery, string Authorization, string ContentType, string Body, string TestClient = null);
 
         readonly HttpListener m_Listener = new HttpListener();
         readonly Func<Received, (int Status, string ContentType, string Body)> m_Answer;
@@ -41,7 +41,8 @@ namespace Quabevia.Licensing.Tests.Genesis
 
                 using var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8);
                 var received = new Received(context.Request.HttpMethod, context.Request.Url.PathAndQuery,
-                    context.Request.Headers["Authorization"], context.Request.ContentType, await reader.ReadToEndAsync());
+                    context.Request.Headers["Authorization"], context.Request.ContentType, await reader.ReadToEndAsync(),
+                    context.Request.Headers["sc-test-client"]);
                 lock (m_Requests) m_Requests.Add(received);
 
                 var (status, contentType, body) = m_Answer(received);

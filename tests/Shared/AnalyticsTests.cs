@@ -1,5 +1,8 @@
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Net;
+using System.Text;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging.Abstractions;
 using OpenTelemetry;
 using Quabevia.Licensing.Analytics;
@@ -74,5 +77,36 @@ public class AnalyticsTests
         var body = Assert.Single(Export(true, "first", "exempt"));
         Assert.DoesNotContain("first-display", body);
         Assert.Contains("exempt-display", body);
+    }
+
+    [Fact]
+    public void SettingsAreReadFromTheAnalyticsSectionOfASettingsFile()
+    {
+        var json = "{\"Analytics\":{\"IsDisabled\":true,\"OptOut\":true,\"BigQueryExportUrl\":\"http://127.0.0.1:9/events\"}}";
+        var settings = new AnalyticConfiguration(new ConfigurationBuilder().AddJsonStream(new MemoryStream(Encoding.UTF8.GetBytes(json))).Build());
+
+        Assert.Equal((true, true, "http://127.0.0.1:9/events"), (settings.IsAnalyticsDisabled, settings.IsOptedOut, settings.BigQueryExportUrl));
+    }
+
+    private sealed class Ping() : AnalyticEventBase("analytics.tests.ping");
+
+    [Fact]
+    public void AnEventQueuedAfterTheReplayIsSent()
+    {
+        var stopped = new ConcurrentQueue<string>();
+        using var listener = new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "analytics.tests",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllDataAndRecorded,
+            ActivityStopped = activity => stopped.Enqueue(activity.OperationName),
+        };
+        ActivitySource.AddActivityListener(listener);
+        using var service = new AnalyticService(null, "analytics.tests");
+
+        // The first recorded activity replays the queue.
+        AnalyticService.StartActivity("first")?.Dispose();
+        AnalyticService.SendEventAfterInitialization(() => new Ping());
+
+        Assert.Contains("analytics.tests.ping", stopped);
     }
 }

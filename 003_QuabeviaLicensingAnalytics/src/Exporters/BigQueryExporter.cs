@@ -100,9 +100,10 @@ namespace Quabevia.Licensing.Analytics.Exporters
                 var data = string.Join("\n", BuildHeader(), string.Join("\n", telemetryDataToSend.Select(x => JsonSerializer.Serialize(x, k_SerializerOptions))));
                 using var request = new HttpRequestMessage(HttpMethod.Post, m_Configuration.BigQueryExportUrl);
                 request.Content = new StringContent(data, Encoding.UTF8, k_ContentTypeApplicationJson);
-                // The call blocks the exporter thread until the response arrives; the response
-                // status is not checked, so any reply counts as success.
-                m_HttpClient.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult();
+                // The call blocks the exporter thread until the response arrives; an error status
+                // throws into the catch below, so the batch fails.
+                using var response = m_HttpClient.SendAsync(request).ConfigureAwait(false).GetAwaiter().GetResult();
+                response.EnsureSuccessStatusCode();
             }
             catch (System.Exception ex)
             {

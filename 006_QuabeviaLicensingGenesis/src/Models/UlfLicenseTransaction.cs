@@ -108,7 +108,7 @@ namespace Quabevia.Licensing.Genesis.Models
         public class ResponseTransaction
         {
             public string Rx { get; set; }
-            public Survey Survey { get; set; }
+            public TransactionSurvey Survey { get; set; }
 
             public class TransactionSurvey
             {

@@ -84,8 +84,9 @@ namespace Quabevia.Licensing.EntitlementResolver.License
 
         public override int GetHashCode()
         {
-            return HashCode.Combine(Identifier == null ? 0 : Identifier.GetHashCode(),
-                CustomData == null ? 0 : CustomData.OuterXml.GetHashCode(), Count);
+            // Case-insensitive, as Equals compares both strings.
+            return HashCode.Combine(Identifier == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(Identifier),
+                CustomData == null ? 0 : StringComparer.OrdinalIgnoreCase.GetHashCode(CustomData.OuterXml), Count);
         }
 
         /// <summary>

@@ -186,7 +186,7 @@ namespace Quabevia.Licensing.EntitlementResolver.License
 					// index 0.
 					if (test.Length == 1 || wildcardIndex != (test.Length - 1) || test[wildcardIndex - 1] != '.')
 					{
-						throw new ArgumentException("entitlements", $"Invalid entitlement requested: {entitlement}. Wildcard must follow '.' character");
+						throw new ArgumentException($"Invalid entitlement requested: {entitlement}. Wildcard must follow '.' character", "entitlements");
 					}
 
 					// Strips the ".*" suffix: "entitlement.two.*" becomes "entitlement.two", which
@@ -206,7 +206,7 @@ namespace Quabevia.Licensing.EntitlementResolver.License
 					{
 						// Appending '.' keeps "entitlement.two" from matching
 						// "entitlement.twofold".
-						if (groupEntitlementIdentifier.StartsWith($"{test}."))
+						if (groupEntitlementIdentifier.StartsWith($"{test}.", StringComparison.InvariantCultureIgnoreCase))
 						{
 							result.Add(groupEntitlement);
 						}

@@ -51,7 +51,7 @@ namespace Quabevia.Licensing.Platform.Windows
 			var serviceHandle = WindowsAdvancedApi.CreateService(scManagerHandle, serviceName, serviceName, serviceAllAccess,
 				(int)WindowsAdvancedApi.ServiceType.Win32OwnProcess,
 				(int)WindowsAdvancedApi.ServiceBootFlag.AutoStart,
-				(int)WindowsAdvancedApi.ServiceError.Normal, binPath, null, IntPtr.Zero, null, username, userPassword);
+				(int)WindowsAdvancedApi.ServiceError.Normal, $"\"{binPath}\"", null, IntPtr.Zero, null, username, userPassword);
 
 			if (serviceHandle == IntPtr.Zero)
 			{

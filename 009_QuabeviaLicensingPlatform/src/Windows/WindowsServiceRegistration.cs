@@ -50,7 +50,8 @@ namespace Quabevia.Licensing.Platform.Windows
 
 		public static string GetCurrentUserName()
 		{
-			var windowsIdentities = (System.Security.Claims.ClaimsIdentity)WindowsIdentity.GetCurrent();
+			using var windowsIdentity = WindowsIdentity.GetCurrent();
+			var windowsIdentities = (System.Security.Claims.ClaimsIdentity)windowsIdentity;
 			return windowsIdentities.Name;
 		}
 	}

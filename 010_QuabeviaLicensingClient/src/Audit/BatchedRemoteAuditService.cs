@@ -51,18 +51,19 @@ public class BatchedRemoteAuditService : IAuditService, IDisposable
                 return 0;
             }
 
-            // A batch carries only one user and machine context, so a change of identity sends the
-            // pending items under the previous context first.
-            if (!m_CurrentClientContext.Equals(userIdentificationData))
-            {
-                // The send is not awaited, but PostQueue takes its snapshot under the lock before
-                // its first await, so that happens before the context changes.
-                _ = PostQueue();
-                m_CurrentClientContext = userIdentificationData;
-            }
-
             lock (m_Lock)
             {
+                // A batch carries only one user and machine context, so a change of identity sends
+                // the pending items under the previous context first. Both happen under the lock,
+                // so a concurrent call cannot change the context in between.
+                if (!m_CurrentClientContext.Equals(userIdentificationData))
+                {
+                    // The send is not awaited, but PostQueue takes its snapshot under the lock
+                    // before its first await, so that happens before the context changes.
+                    _ = PostQueue();
+                    m_CurrentClientContext = userIdentificationData;
+                }
+
                 m_Batch.Add(new EntitlementAudit()
                 {
                     AuditTimestampUtc = DateTime.UtcNow,

@@ -93,7 +93,7 @@ namespace Quabevia.Licensing.Client.Configuration
 
             try
             {
-                HttpResponseMessage response = await m_HttpClient.SendAsync(request, cancellationToken);
+                using HttpResponseMessage response = await m_HttpClient.SendAsync(request, cancellationToken);
 
                 // Non-success status codes become a failed Result carrying the status and reason
                 // phrase, not an exception.

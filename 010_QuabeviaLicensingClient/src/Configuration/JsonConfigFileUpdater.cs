@@ -76,16 +76,20 @@ namespace Quabevia.Licensing.Client.Configuration
 
                 var configuration = new JsonConfigurationData(File.ReadAllText(m_ConfigFilePath));
 
-                foreach (var (key, value) in m_ConfigKeyValueList)
+                var queued = m_ConfigKeyValueList.ToArray();
+                foreach (var (key, value) in queued)
                 {
                     configuration.SetValue(key, value);
                 }
 
                 m_FileSystem.WriteAllText(m_ConfigFilePath, configuration.GetJsonString);
 
-                // The queue is cleared only after the write, so a failed save keeps the updates
-                // for a later retry.
-                m_ConfigKeyValueList.Clear();
+                // The written pairs are removed only after the write, so a failed save keeps the
+                // updates for a later retry, and a value queued during the save waits for the next.
+                foreach (var pair in queued)
+                {
+                    m_ConfigKeyValueList.TryRemove(pair);
+                }
 
                 return true;
             }

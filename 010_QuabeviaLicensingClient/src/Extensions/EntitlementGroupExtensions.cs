@@ -125,9 +125,8 @@ namespace Quabevia.Licensing.Client.Extensions
                     AddOrUpdateGroupToDictionary(EntitlementGroupChangeReason.EntitlementGroupUpdateDateExpired, curr);
                 }
 
-                // A null current ValidationErrors makes this expression null rather than false, so
-                // no change is recorded even if the previous group had errors.
-                if (curr.ValidationErrors?.SequenceEqual(prev.ValidationErrors ?? Array.Empty<EntitlementGroupError>()) == false)
+                // A null ValidationErrors on either side counts as an empty list.
+                if (!(curr.ValidationErrors ?? Array.Empty<EntitlementGroupError>()).SequenceEqual(prev.ValidationErrors ?? Array.Empty<EntitlementGroupError>()))
                 {
                     AddOrUpdateGroupToDictionary(EntitlementGroupChangeReason.ValidationErrorsModified, curr);
                 }

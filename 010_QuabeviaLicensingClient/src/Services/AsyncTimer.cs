@@ -37,6 +37,7 @@ namespace Quabevia.Licensing.Client.Services
 
         public void Start(TimeSpan? firstRunDelay = null)
         {
+            CancellationToken cancelToken;
             lock (m_TimerStateLock)
             {
                 if (m_State == TimerState.Disposed)
@@ -50,37 +51,51 @@ namespace Quabevia.Licensing.Client.Services
                 }
 
                 m_State = TimerState.Started;
+
+                // Cancels a loop left over from an earlier Start, so at most one handler loop stays
+                // live. The new source is set under the lock, so a Stop that follows cancels it.
+                m_CancellationTokenSource?.Cancel();
+                m_CancellationTokenSource = new CancellationTokenSource();
+                cancelToken = m_CancellationTokenSource.Token;
             }
 
-            // Cancels a loop left over from an earlier Start, so at most one handler loop stays
-            // live.
-            m_CancellationTokenSource?.Cancel();
-            m_CancellationTokenSource = new CancellationTokenSource();
-            var cancelToken = m_CancellationTokenSource.Token;
             // Fire and forget
             // We need to defer running the async op since it can run synchronously until reaching the first await
             // We need this for the Restart method below to stay synchronous
             Task.Run(async () =>
             {
-                if (firstRunDelay != null)
+                try
                 {
-                    // Cancelling during the delay faults the unobserved task with
-                    // TaskCanceledException; the loop then just ends.
-                    await Task.Delay(firstRunDelay.Value, cancelToken);
-                }
-
-                while (!cancelToken.IsCancellationRequested)
-                {
-                    var delay = await m_Handler(cancelToken);
-                    if (delay == Never)
+                    if (firstRunDelay != null)
                     {
-                        // Written outside the lock, so a Stop or Restart racing with this line can
-                        // have its state overwritten.
-                        m_State = TimerState.Stopped;
-                        return;
+                        // Cancelling during the delay faults the unobserved task with
+                        // TaskCanceledException; the loop then just ends.
+                        await Task.Delay(firstRunDelay.Value, cancelToken);
                     }
 
-                    await Task.Delay(delay, cancelToken);
+                    while (!cancelToken.IsCancellationRequested)
+                    {
+                        var delay = await m_Handler(cancelToken);
+                        if (delay == Never)
+                        {
+                            return;
+                        }
+
+                        await Task.Delay(delay, cancelToken);
+                    }
+                }
+                finally
+                {
+                    // A loop that ends by itself, on Never or a throwing handler, leaves the timer
+                    // Stopped so it can be started again. Under the lock, a loop already cancelled
+                    // by Stop, Restart or a newer Start leaves the state to them.
+                    lock (m_TimerStateLock)
+                    {
+                        if (!cancelToken.IsCancellationRequested)
+                        {
+                            m_State = TimerState.Stopped;
+                        }
+                    }
                 }
             });
         }

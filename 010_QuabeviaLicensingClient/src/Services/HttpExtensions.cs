@@ -30,10 +30,9 @@ namespace Quabevia.Licensing.Client.Services
 
         public static async Task<TResponse> ReadAsAsync<TResponse>(this HttpContent content) where TResponse : class
         {
-            // Null content or any media type other than JSON or problem+JSON gives null rather
-            // than an exception. A response with no Content-Type header throws a
-            // NullReferenceException instead.
-            if (content == null || !k_SupportedTypes.Contains(content.Headers.ContentType.MediaType))
+            // Null content, no Content-Type header or any media type other than JSON or
+            // problem+JSON gives null rather than an exception.
+            if (content == null || !k_SupportedTypes.Contains(content.Headers.ContentType?.MediaType))
             {
                 return null;
             }

@@ -58,7 +58,7 @@ namespace Quabevia.Licensing.Client.Services.LicenseActivation
             catch (XmlException xmlException)
             {
                 var exceptionMessage = string.Format(k_ExceptionMessageTemplate, "parse XML for", xmlException.Message);
-                m_Logger.LogError(exceptionMessage, xmlException);
+                m_Logger.LogError(xmlException, exceptionMessage);
 
                 return Result.Fail<XmlDocument>(exceptionMessage);
             }

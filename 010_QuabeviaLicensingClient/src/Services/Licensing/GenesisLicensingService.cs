@@ -189,7 +189,8 @@ namespace Quabevia.Licensing.Client.Services.Licensing
             // The XML is parsed before the lock is taken. A malformed response throws here and
             // leaves the existing file untouched.
             var xmlDocument = new XmlDocument();
-            xmlDocument.Load(genesisResult.Value);
+            using var responseStream = genesisResult.Value;
+            xmlDocument.Load(responseStream);
 
             lock (s_EntitlementFileLock)
             {
@@ -456,6 +457,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                     // exception becomes a UlfLicenseCreationError result.
                     var writeResult = await m_UlfSaveRetryPolicy.ExecuteAndCaptureAsync(async () =>
                     {
+                        m_FileSystem.EnsureDirectoryPathToFile(licenseFileName);
                         await using var licenseStream = File.Create(licenseFileName);
                         await xmlResult.Value.Save(licenseStream);
                     });
