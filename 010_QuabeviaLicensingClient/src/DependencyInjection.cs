@@ -301,8 +301,8 @@ namespace Quabevia.Licensing.Client
                 x.WithSourceName("Licensing.Client")
                     .WithConfiguration(new ConfigurationBuilder()
                         .AddConfigurationToMappedKey(new MappedKeyConfigurationSource(p.GetService<IConfiguration>())
-                            .AddMapping("licensingDisableAnalytics", "Analytics:IsDisabled")
-                            .AddMapping("optOutAnalyticsCache", "Analytics:OptOut"))
+                            .AddMapping("licensingDisableAnalytics", AnalyticConfiguration.IsAnalyticsDisabledConfigKey)
+                            .AddMapping("optOutAnalyticsCache", AnalyticConfiguration.IsAnalyticsOptedOutConfigKey))
                         .Build())
                     .WithCommonHeader(new Dictionary<string, string>
                     {

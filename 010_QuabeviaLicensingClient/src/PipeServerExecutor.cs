@@ -48,7 +48,7 @@ namespace Quabevia.Licensing.Client
         readonly ManualResetEvent m_ShouldExit = new ManualResetEvent(false);
         readonly ManualResetEvent m_Started = new ManualResetEvent(false);
         /// <summary>
-        /// Live editor connections on the main pipe, changed only through Interlocked because
+        /// Live editor connections on the main pipe, changed only under m_ConnectionLock because
         /// connect and disconnect events can arrive on different threads.
         /// </summary>
         int m_ConnectionCount;
@@ -215,7 +215,7 @@ namespace Quabevia.Licensing.Client
             // timer is never armed after a client has connected.
             lock (m_ConnectionLock)
             {
-                Interlocked.Increment(ref m_ConnectionCount);
+                m_ConnectionCount++;
                 StopExitTimer();
             }
         }
@@ -228,7 +228,7 @@ namespace Quabevia.Licensing.Client
             // connection among several, leaves it stopped.
             lock (m_ConnectionLock)
             {
-                if (Interlocked.Decrement(ref m_ConnectionCount) == 0)
+                if (--m_ConnectionCount == 0)
                 {
                     string autoShutdownMessage = TryStartExitTimer()
                         ? "Starting licensing client's exit timer"
