@@ -85,8 +85,7 @@ namespace Quabevia.Licensing.Logging.Log4Net
         /// </summary>
         public Log4NetProviderBuilder WithLevel(LogLevel level)
         {
-            var minimumLogLevel = level.ToLog4NetLevel();
-            m_RootLevel = minimumLogLevel;
+            m_RootLevel = level.ToLog4NetLevel();
 
             return this;
         }
