@@ -68,20 +68,20 @@ namespace Quabevia.Licensing.Analytics
         {
             // A new root activity reuses the configured trace id, so separate events share one
             // RootId; with an ambient Activity or no id, normal parenting applies.
-            Activity ret = Activity.Current == null && s_IsInitialized && CorrelationId != default ?
+            Activity activity = Activity.Current == null && s_IsInitialized && CorrelationId != default ?
                 Source?.StartActivity(name, ActivityKind.Internal,
                     new ActivityContext(CorrelationId, default, ActivityTraceFlags.Recorded)) :
                 Source?.StartActivity(name);
 
             // The queued events are replayed once, on the first activity that is actually
             // recorded; the flag is reset only by Dispose.
-            if (ret != null && s_SendEventBeforeInitialization)
+            if (activity != null && s_SendEventBeforeInitialization)
             {
                 // Checked again under the lock, so only one thread replays the queue.
                 lock (s_ReplayLock)
                 {
                     if (!s_SendEventBeforeInitialization)
-                        return ret;
+                        return activity;
 
                     s_SendEventBeforeInitialization = false;
                 }
@@ -95,7 +95,7 @@ namespace Quabevia.Licensing.Analytics
                 }
             }
 
-            return ret;
+            return activity;
         }
 
         /// <summary>
