@@ -22,12 +22,12 @@ namespace Quabevia.Licensing.Analytics
         {
             // The named client is created per exporter with these default headers; the name must
             // match the CreateClient call below.
-            services.AddHttpClient("HttpAnalyticsSink", config =>
+            services.AddHttpClient("HttpAnalyticsSink", client =>
             {
-                config.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("*/*"));
-                config.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
-                config.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
-                config.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json; charset=utf-8");
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("*/*"));
+                client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("gzip"));
+                client.DefaultRequestHeaders.AcceptEncoding.Add(new StringWithQualityHeaderValue("deflate"));
+                client.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", "application/json; charset=utf-8");
             });
 
             // The builder is configured once, lazily, on first resolution, and the other
