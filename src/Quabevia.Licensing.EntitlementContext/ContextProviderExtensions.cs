@@ -58,13 +58,13 @@ namespace Quabevia.Licensing.EntitlementContext
         /// <param name="provider">
         /// The provider for which to cache the values obtained. Must not be <c>null</c>.
         /// </param>
-        /// <param name="invalidationPeriodMs">
+        /// <param name="invalidationPeriod">
         /// The period at which to invalidate the cache.
         /// Must not be less than 10 seconds. Optional. Default is 1 hour.
         /// </param>
         /// <returns>An instance of <see cref="CachedContextProvider"/> for the specified provider.</returns>
-        public static IContextProvider WithCaching(this IContextProvider provider, TimeSpan? invalidationPeriodMs = null) =>
-            new CachedContextProvider(provider, invalidationPeriodMs);
+        public static IContextProvider WithCaching(this IContextProvider provider, TimeSpan? invalidationPeriod = null) =>
+            new CachedContextProvider(provider, invalidationPeriod);
 
         /// <summary>
         /// Creates a machine ID from the legacy machine bindings.
