@@ -73,11 +73,11 @@ namespace Quabevia.Licensing.EntitlementContext
             // previous snapshot until the single reference swap, and keys whose lookup fails are
             // left out.
             var newCache = new Dictionary<string, string>();
-            foreach (string entry in m_Provider.Keys)
+            foreach (string key in m_Provider.Keys)
             {
-                if (m_Provider.TryGetValue(entry, out string value))
+                if (m_Provider.TryGetValue(key, out string value))
                 {
-                    newCache[entry] = value;
+                    newCache[key] = value;
                 }
             }
 
