@@ -98,7 +98,7 @@ namespace Quabevia.Licensing.EntitlementContext
                     m_CacheLock.ExitWriteLock();
                     // A period of -1 ms disables periodic signalling. The next refresh is scheduled
                     // only once this one has finished, so refreshes never overlap.
-                    m_CacheTimer.Change(m_InvalidationPeriod, TimeSpan.FromMilliseconds(-1));
+                    m_CacheTimer.Change(m_InvalidationPeriod, Timeout.InfiniteTimeSpan);
                 }
             }
         }
