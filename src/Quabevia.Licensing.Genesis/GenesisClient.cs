@@ -443,7 +443,7 @@ namespace Quabevia.Licensing.Genesis
         UPDATE = 0x02,
         RETURN = 0x03,
         NEW = 0x09,
-        // The names 010 uses for the same three commands; the numbers sent stay 9, 2 and 3.
+        // The names the client uses for the same three commands; the numbers sent stay 9, 2 and 3.
         Activate = NEW, Update = UPDATE, Return = RETURN
     }
 }

@@ -1,8 +1,7 @@
 namespace Quabevia.Licensing.Genesis.Models
 {
     /// <summary>
-    /// Codes GenesisClient gives to 422 activation failures. Their numbers are not in the tree;
-    /// they are numbered here in order from 0.
+    /// Codes GenesisClient gives to 422 activation failures, numbered in order from 0.
     /// </summary>
     public enum ActivationErrorCodes
     {
