@@ -427,7 +427,7 @@ namespace Quabevia.Licensing.Genesis
         Task<Result<UserInfo>> GetUserInfo(bool customizeHeader = false);
         Task<ResultWithCode<ActivationManagementResponse>> UpdateActivations(ActivationManagementRequest request);
         Task<ResultWithCode<Stream>> UpdateLicenses(UpdateLicenseRequest request, bool customizeHeader = false);
-        Task<ResultWithCode<GetSeatsResponse>> GetSeats(GetSeatsRequest ordId);
+        Task<ResultWithCode<GetSeatsResponse>> GetSeats(GetSeatsRequest request);
         Task<ResultWithCode<LicenseResponse>> SendLicenseData(Stream license, LicenseCommand licenseCommand, string txId);
         Task<ResultWithCode<UlfLicenseTransactionResponse>> BeginUlfLicenseTransaction(UlfLicenseTransactionRequest request, string txId);
         Task<ResultWithCode<Stream>> GetUlfLicense(Stream license, LicenseCommand licenseCommand, string txId, string rxId, bool customizeHeader = false);
