@@ -35,7 +35,7 @@ namespace Quabevia.Licensing.Genesis
 
         private const string k_ContentTypeApplicationProblemJson = "application/problem+json";
         private const string k_ContentTypeApplicationJson = "application/json";
-        private const string k_ContentTypeApplicationXml = "text/xml";
+        private const string k_ContentTypeTextXml = "text/xml";
 
         private const string k_TestClientHeader = "sc-test-client";
         private readonly HttpClient m_HttpClient;
@@ -110,7 +110,7 @@ namespace Quabevia.Licensing.Genesis
         {
             return new HttpRequestMessage(method, url)
             {
-                Headers = {Accept = {MediaTypeWithQualityHeaderValue.Parse(k_ContentTypeApplicationXml)}},
+                Headers = {Accept = {MediaTypeWithQualityHeaderValue.Parse(k_ContentTypeTextXml)}},
             };
         }
 

@@ -17,7 +17,7 @@ namespace Quabevia.Licensing.Genesis
         public static readonly JsonSerializer JsonSerializer;
 
         private const string k_ContentTypeApplicationJson = "application/json";
-        private const string k_ContentTypeApplicationXml = "text/xml";
+        private const string k_ContentTypeTextXml = "text/xml";
 
         static HttpExtensions()
         {
@@ -93,7 +93,7 @@ namespace Quabevia.Licensing.Genesis
 
             return new StreamContent(contentStream)
             {
-                Headers = {ContentType = new MediaTypeHeaderValue(k_ContentTypeApplicationXml)}
+                Headers = {ContentType = new MediaTypeHeaderValue(k_ContentTypeTextXml)}
             };
         }
 
