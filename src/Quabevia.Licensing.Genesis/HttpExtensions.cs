@@ -39,8 +39,7 @@ namespace Quabevia.Licensing.Genesis
 
         public static async Task SetJsonContent(this HttpRequestMessage request, object payload)
         {
-           var content = await CreateJsonContent(payload);
-           request.Content = content;
+           request.Content = await CreateJsonContent(payload);
         }
 
         public static async Task<HttpContent> CreateJsonContent(object payload)
