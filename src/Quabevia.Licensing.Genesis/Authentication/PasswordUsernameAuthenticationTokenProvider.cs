@@ -55,7 +55,7 @@ namespace Quabevia.Licensing.Genesis.Authentication
             {
                 var login = JsonConvert.DeserializeObject<AuthenticationToken>(responsePayload);
                 m_TokenCacheManager.AddOrUpdateToken(m_CacheKey, login);
-                return Result.Ok(login);;
+                return Result.Ok(login);
             }
 
             // Nothing is cached on failure, so the next call logs in again.
