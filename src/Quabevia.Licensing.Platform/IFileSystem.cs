@@ -23,6 +23,6 @@ namespace Quabevia.Licensing.Platform
         void EnsureDirectoryPathToFile(string fullPath);
         void EnsureFile(string filePath, string fileContent);
         void CopyFile(string sourceFileName, string destFileName, bool overwrite = false);
-        IFileProvider GetFileProvider(string root, ExclusionFilters filers = ExclusionFilters.System | ExclusionFilters.Hidden | ExclusionFilters.Sensitive);
+        IFileProvider GetFileProvider(string root, ExclusionFilters filters = ExclusionFilters.System | ExclusionFilters.Hidden | ExclusionFilters.Sensitive);
     }
 }

@@ -251,9 +251,9 @@ namespace Quabevia.Licensing.Platform.FileSystem
             }
         }
 
-        public IFileProvider GetFileProvider(string root, ExclusionFilters filers = ExclusionFilters.System | ExclusionFilters.Hidden | ExclusionFilters.Sensitive)
+        public IFileProvider GetFileProvider(string root, ExclusionFilters filters = ExclusionFilters.System | ExclusionFilters.Hidden | ExclusionFilters.Sensitive)
         {
-            return new PhysicalFileProvider(root, filers);
+            return new PhysicalFileProvider(root, filters);
         }
 
         public bool TryCopyFile(string copyFrom, string copyTo, out string errorMessage)
