@@ -32,8 +32,8 @@ namespace Quabevia.Licensing.Platform.Linux
                 throw new DirectoryNotFoundException("serverExecutablePath should exist");
 
             var outputStr = new StringBuilder();
-            var serveNameLower = serviceName.ToLowerInvariant();
-            var quotedServiceName = "'" + serveNameLower.Replace("'", "'\\''") + "'";
+            var serviceNameLower = serviceName.ToLowerInvariant();
+            var quotedServiceName = "'" + serviceNameLower.Replace("'", "'\\''") + "'";
 
             const string k_ServiceDir = "/etc/systemd/system";
 
@@ -48,7 +48,7 @@ namespace Quabevia.Licensing.Platform.Linux
                 "Restart=always",
                 "RestartSec=10",
                 "KillSignal=SIGINT",
-                "SyslogIdentifier=" + serveNameLower,
+                "SyslogIdentifier=" + serviceNameLower,
                 "User=" + m_UserName,
                 "Environment=ASPNETCORE_ENVIRONMENT=Production",
                 string.Empty,
@@ -56,7 +56,7 @@ namespace Quabevia.Licensing.Platform.Linux
                 "WantedBy=multi-user.target",
             };
 
-            var fileName = serveNameLower + ".service";
+            var fileName = serviceNameLower + ".service";
             var path = Path.Combine(k_ServiceDir, fileName);
 
             m_Writer.Write(path, contents);
