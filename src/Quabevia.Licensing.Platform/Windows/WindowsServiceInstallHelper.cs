@@ -55,8 +55,7 @@ namespace Quabevia.Licensing.Platform.Windows
 
 			if (serviceHandle == IntPtr.Zero)
 			{
-				var throwWin32Exception = new Win32Exception(Marshal.GetLastWin32Error()) { Data = { { "AdditionalErrorInfo", "Error in the service creation" } } };
-				throw throwWin32Exception;
+				throw new Win32Exception(Marshal.GetLastWin32Error()) { Data = { { "AdditionalErrorInfo", "Error in the service creation" } } };
 			}
 
 			return serviceHandle;
@@ -72,8 +71,7 @@ namespace Quabevia.Licensing.Platform.Windows
 			Marshal.FreeHGlobal(serviceDes.description);
 			if (!success)
 			{
-				var throwWin32Exception = new Win32Exception(Marshal.GetLastWin32Error()){ Data = { {"AdditionalErrorInfo", "Error when setting the service description"} } };
-				throw throwWin32Exception;
+				throw new Win32Exception(Marshal.GetLastWin32Error()){ Data = { {"AdditionalErrorInfo", "Error when setting the service description"} } };
 			}
 		}
 
@@ -83,8 +81,7 @@ namespace Quabevia.Licensing.Platform.Windows
 
 			if (!success)
 			{
-				var throwWin32Exception = new Win32Exception(Marshal.GetLastWin32Error()){ Data = { {"AdditionalErrorInfo", "Error when starting the service"} } };
-				throw throwWin32Exception;
+				throw new Win32Exception(Marshal.GetLastWin32Error()){ Data = { {"AdditionalErrorInfo", "Error when starting the service"} } };
 			}
 		}
 	}
