@@ -51,8 +51,7 @@ namespace Quabevia.Licensing.Platform.Windows
 		public static string GetCurrentUserName()
 		{
 			using var windowsIdentity = WindowsIdentity.GetCurrent();
-			var windowsIdentities = (System.Security.Claims.ClaimsIdentity)windowsIdentity;
-			return windowsIdentities.Name;
+			return windowsIdentity.Name;
 		}
 	}
 }
