@@ -17,8 +17,7 @@ namespace Quabevia.Licensing.Platform.Windows
 		{
 			using (var pc = new PrincipalContext(ContextType.Machine))
 			{
-				var isValid = pc.ValidateCredentials(Username, Password);
-				return isValid;
+				return pc.ValidateCredentials(Username, Password);
 			}
 		}
 	}
