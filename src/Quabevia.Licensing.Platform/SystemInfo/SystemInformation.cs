@@ -76,8 +76,8 @@ namespace Quabevia.Licensing.Platform.SystemInfo
 
         private static string ReplaceHexadecimalSymbols(string txt)
         {
-            string r = "([^\x20-\x7E])";
-            return Regex.Replace(txt , r,"",RegexOptions.Compiled);
+            string nonPrintablePattern = "([^\x20-\x7E])";
+            return Regex.Replace(txt , nonPrintablePattern,"",RegexOptions.Compiled);
         }
     }
 }
