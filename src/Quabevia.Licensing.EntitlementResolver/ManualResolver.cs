@@ -44,9 +44,9 @@ namespace Quabevia.Licensing.EntitlementResolver
             // Groups must pass both the context check and be valid at the current UTC time;
             // features from every such group are merged, so duplicates collapse and no groups
             // gives an empty set.
-            foreach (var engine in GetAllEntitlementGroupsValidInContext().Where(g => g.IsValidAt(DateTime.UtcNow)).ToList())
+            foreach (var group in GetAllEntitlementGroupsValidInContext().Where(g => g.IsValidAt(DateTime.UtcNow)).ToList())
             {
-                result.UnionWith(engine.WhiteListFeatures);
+                result.UnionWith(group.WhiteListFeatures);
             }
             return result;
         }
@@ -56,9 +56,9 @@ namespace Quabevia.Licensing.EntitlementResolver
             ISet<string> result = new HashSet<string>();
             // Same filtering as the white-list features: only groups valid in context and at the
             // current UTC time contribute projects.
-            foreach (var engine in GetAllEntitlementGroupsValidInContext().Where(g => g.IsValidAt(DateTime.UtcNow)).ToList())
+            foreach (var group in GetAllEntitlementGroupsValidInContext().Where(g => g.IsValidAt(DateTime.UtcNow)).ToList())
             {
-                result.UnionWith(engine.AllowedProjects);
+                result.UnionWith(group.AllowedProjects);
             }
             return result;
         }
