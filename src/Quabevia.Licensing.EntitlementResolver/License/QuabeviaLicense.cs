@@ -125,11 +125,11 @@ namespace Quabevia.Licensing.EntitlementResolver.License
 		{
 			// The validator is built from the certificate and the delegation flag, so both must be
 			// set before Read is called.
-			var readerSettings = new LicenseXmlSchemaValidator(certificate)
+			var validator = new LicenseXmlSchemaValidator(certificate)
 			                     {
 				                     AllowDelegation = m_AllowDelegation
 			                     };
-			var reader = new LicenseXmlReader(readerSettings);
+			var reader = new LicenseXmlReader(validator);
 
 			var license = reader.Read(licenseStream, true, false);
 			ParseLicense(license);
