@@ -137,12 +137,12 @@ namespace Quabevia.Licensing.EntitlementResolver.License
             var groups = GetAllEntitlementGroupsValidInContext().Where(group => group.IsValidAt(currentTime));
             if (groups == null)
                 return new HashSet<string>();
-            ISet<string> resultEntitlements = new HashSet<string>();
+            ISet<string> features = new HashSet<string>();
             foreach (var group in groups)
             {
-                resultEntitlements.UnionWith(group.WhiteListFeatures);
+                features.UnionWith(group.WhiteListFeatures);
             }
-            return resultEntitlements;
+            return features;
         }
 
         public ISet<string> GetAllowedProjects()
@@ -151,12 +151,12 @@ namespace Quabevia.Licensing.EntitlementResolver.License
             var groups = GetAllEntitlementGroupsValidInContext().Where(group => group.IsValidAt(currentTime));
             if (groups == null)
                 return new HashSet<string>();
-            ISet<string> resultEntitlements = new HashSet<string>();
+            ISet<string> projects = new HashSet<string>();
             foreach (var group in groups)
             {
-                resultEntitlements.UnionWith(group.AllowedProjects);
+                projects.UnionWith(group.AllowedProjects);
             }
-            return resultEntitlements;
+            return projects;
         }
 
         public IEnumerable<IEntitlementGroup> GetAllEntitlementGroups()
