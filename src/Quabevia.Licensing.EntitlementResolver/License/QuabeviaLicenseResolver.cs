@@ -174,12 +174,11 @@ namespace Quabevia.Licensing.EntitlementResolver.License
         /// </summary>
         public IEnumerable<string> GetPath()
         {
-            var result = GetAllEntitlementGroups()
+            return GetAllEntitlementGroups()
                     .Select(r => r.Path)
                     .SkipWhile(c => c == null)
                     .SkipWhile(c => c.Length == 0)
                     .Distinct();
-            return result;
         }
 
         public DateTime GetLatestUpdateTime()
