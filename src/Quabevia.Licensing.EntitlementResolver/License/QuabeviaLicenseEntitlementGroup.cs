@@ -141,9 +141,9 @@ namespace Quabevia.Licensing.EntitlementResolver.License
             return Identifier;
         }
 
-        private static bool StringEquals(string v, string v2)
+        private static bool StringEquals(string first, string second)
         {
-            return v == null && v2 == null || v != null && v.Equals(v2, StringComparison.Ordinal);
+            return first == null && second == null || first != null && first.Equals(second, StringComparison.Ordinal);
         }
 
         /// <summary>
