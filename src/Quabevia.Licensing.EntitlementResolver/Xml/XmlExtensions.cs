@@ -181,8 +181,7 @@ namespace Quabevia.Licensing.EntitlementResolver.Xml
             var serializer = new XmlSerializer(typeof(TModel));
             foreach (var elem in elems)
             {
-                var entitlement = serializer.Deserialize(new XmlNodeReader(elem)) as TModel;
-                yield return entitlement;
+                yield return serializer.Deserialize(new XmlNodeReader(elem)) as TModel;
             }
         }
 
