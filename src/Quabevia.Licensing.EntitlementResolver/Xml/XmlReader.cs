@@ -9,12 +9,12 @@ namespace Quabevia.Licensing.EntitlementResolver.Xml
     public class XmlReader<T> where T : class
     {
         private readonly XmlSchemaValidator m_Validator;
-        private readonly string m_xmlTagName;
+        private readonly string m_XmlTagName;
 
 
         public XmlReader(XmlSchemaValidator validator, string xmlTagName)
         {
-            m_xmlTagName = xmlTagName;
+            m_XmlTagName = xmlTagName;
             m_Validator = validator;
             PreserveWhitespace = false;
         }
@@ -57,7 +57,7 @@ namespace Quabevia.Licensing.EntitlementResolver.Xml
                 m_Validator.ValidateSignature(xmlDocument);
 
             // Exactly one element with the tag must exist; none or several throw from Single.
-            return xmlDocument.ParseTag<T>(m_xmlTagName).Single();
+            return xmlDocument.ParseTag<T>(m_XmlTagName).Single();
         }
     }
 }
