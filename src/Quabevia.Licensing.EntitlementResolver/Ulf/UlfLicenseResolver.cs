@@ -33,13 +33,13 @@ namespace Quabevia.Licensing.EntitlementResolver.Ulf
             }
 
             // A fresh group is built on each call, so later changes to License show up here.
-            var l = new UlfLicenseEntitlementGroup(License);
-            if (l.WhiteListFeatures == null || l.WhiteListFeatures.Count == 0)
+            var entitlementGroup = new UlfLicenseEntitlementGroup(License);
+            if (entitlementGroup.WhiteListFeatures == null || entitlementGroup.WhiteListFeatures.Count == 0)
             {
                 return new HashSet<string>();
             }
 
-            return new HashSet<string>(l.WhiteListFeatures);
+            return new HashSet<string>(entitlementGroup.WhiteListFeatures);
         }
 
         public ISet<string> GetAllowedProjects()
@@ -49,12 +49,12 @@ namespace Quabevia.Licensing.EntitlementResolver.Ulf
                 return new HashSet<string>();
             }
 
-            var l = new UlfLicenseEntitlementGroup(License);
-            if (l.AllowedProjects == null || l.AllowedProjects.Count == 0)
+            var entitlementGroup = new UlfLicenseEntitlementGroup(License);
+            if (entitlementGroup.AllowedProjects == null || entitlementGroup.AllowedProjects.Count == 0)
             {
                 return new HashSet<string>();
             }
-            return new HashSet<string>(l.AllowedProjects);
+            return new HashSet<string>(entitlementGroup.AllowedProjects);
         }
 
         public IEnumerable<IEntitlementGroup> GetAllEntitlementGroups()
