@@ -15,8 +15,7 @@ namespace Quabevia.Licensing.EntitlementResolver.Ulf
         {
             // Flag values not defined in the enum are dropped quietly rather than failing the
             // cast.
-            var licenseFlags = (from i in license.LicenseFlags where Enum.IsDefined(typeof(UlfLicenseFeatures), i) select i).Cast<UlfLicenseFeatures>();
-            return licenseFlags;
+            return (from i in license.LicenseFlags where Enum.IsDefined(typeof(UlfLicenseFeatures), i) select i).Cast<UlfLicenseFeatures>();
         }
 
         public static IEnumerable<Entitlement> ToEntitlements(this IEnumerable<UlfLicenseFeatures> features)
@@ -33,12 +32,12 @@ namespace Quabevia.Licensing.EntitlementResolver.Ulf
             }
         }
 
-        public static ISet<string> ToEntitlements(this UlfLicenseFeatures features)
+        public static ISet<string> ToEntitlements(this UlfLicenseFeatures feature)
         {
             // Reads the EntitlementMappingAttribute entries on the enum member with this name. A
             // combined or undefined value has no such member, so First throws.
-            var retVal = typeof(UlfLicenseFeatures).GetMembers().First(mi => mi.Name == features.ToString());
-            var attrs = (EntitlementMappingAttribute[])Attribute.GetCustomAttributes(retVal, typeof(EntitlementMappingAttribute));
+            var member = typeof(UlfLicenseFeatures).GetMembers().First(mi => mi.Name == feature.ToString());
+            var attrs = (EntitlementMappingAttribute[])Attribute.GetCustomAttributes(member, typeof(EntitlementMappingAttribute));
             return new HashSet<string>(attrs.Select(attr => attr.EntitlementName));
         }
 
