@@ -25,7 +25,7 @@ namespace Quabevia.Licensing.EntitlementResolver.Package.Xml
 
         public static void WriteToStream(this PackageAccessControlList packageAccessControlList, X509Certificate2 signingCertificate, Stream stream)
         {
-            var pacl = new Root
+            var root = new Root
             {
                 PackageAccessControlList = packageAccessControlList
             };
@@ -37,7 +37,7 @@ namespace Quabevia.Licensing.EntitlementResolver.Package.Xml
             // can be signed.
             using (var memStream = new MemoryStream())
             {
-                serializer.Serialize(memStream, pacl);
+                serializer.Serialize(memStream, root);
 
                 memStream.Position = 0;
                 xml.Load(memStream);
