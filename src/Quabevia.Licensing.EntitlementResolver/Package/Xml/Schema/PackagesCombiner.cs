@@ -5,13 +5,13 @@ namespace Quabevia.Licensing.EntitlementResolver.Package.Xml.Schema
         /// <summary>
         /// Appends as is, keeping duplicates; a null toAdd leaves the source unchanged.
         /// </summary>
-        public static void Add(this PackageAccessControlList sourcePackage, PackageAccessControlList toAdd)
+        public static void Add(this PackageAccessControlList source, PackageAccessControlList toAdd)
         {
             if (toAdd == null) return;
 
             foreach (var package in toAdd.LicensedPackages)
             {
-                sourcePackage.LicensedPackages.Add(package);
+                source.LicensedPackages.Add(package);
             }
         }
     }
