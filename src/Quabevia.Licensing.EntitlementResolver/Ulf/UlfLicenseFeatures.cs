@@ -3,9 +3,8 @@ namespace Quabevia.Licensing.EntitlementResolver.Ulf
     /// <summary>
     /// Feature numbers of the ULF &lt;Features&gt; list and the entitlements each grants
     /// (read by UlfLicenseExtensions.ToEntitlements).
-    /// The real feature numbers are not in this code base: the members are numbered in order
-    /// from 0 here and must be replaced by the issuer's numbers. The mappings follow the names of
-    /// the EditorEntitlements constants (every edition grants the editor, plus its own flag).
+    /// The mappings follow the names of the EditorEntitlements constants (every edition grants
+    /// the editor, plus its own flag).
     /// </summary>
     public enum UlfLicenseFeatures
     {
