@@ -10,10 +10,10 @@ namespace Quabevia.Licensing.Client.Analytics.AnalyticEvents
     {
         public const string EventTypeName = "licensing.client.ipcConnection.v2";
 
-        public IpcConnectionSpan(int connectionCount, string sesionId, string ipcServerType) : base(EventTypeName)
+        public IpcConnectionSpan(int connectionCount, string sessionId, string ipcServerType) : base(EventTypeName)
         {
             AddData("connectionCount", connectionCount);
-            AddData("sessionId", sesionId);
+            AddData("sessionId", sessionId);
             AddData("ipcServerType", ipcServerType);
         }
 
