@@ -33,11 +33,11 @@ namespace Quabevia.Licensing.Client.Infrastructure
 
     public class MappedKeyConfigurationProvider : ConfigurationProvider
     {
-        private readonly IConfiguration m_Data;
+        private readonly IConfiguration m_SourceConfiguration;
         private readonly IDictionary<string, string> m_KeysMapping = new Dictionary<string, string>();
-        public MappedKeyConfigurationProvider(IConfiguration data, IDictionary<string, string> keysMapping)
+        public MappedKeyConfigurationProvider(IConfiguration sourceConfiguration, IDictionary<string, string> keysMapping)
         {
-            m_Data = data;
+            m_SourceConfiguration = sourceConfiguration;
             m_KeysMapping = keysMapping;
         }
 
@@ -47,9 +47,9 @@ namespace Quabevia.Licensing.Client.Infrastructure
         /// </summary>
         public override bool TryGet(string key, out string value)
         {
-            if (m_KeysMapping.TryGetValue(key, out string existingKey))
+            if (m_KeysMapping.TryGetValue(key, out string sourceKey))
             {
-                value = m_Data.GetValue<string>(existingKey);
+                value = m_SourceConfiguration.GetValue<string>(sourceKey);
                 return value != null;
             }
 
