@@ -121,7 +121,7 @@ namespace Quabevia.Licensing.Client.Analytics
             var skippedContext = contextValidation.NoKeyInLicenseContext || contextValidation.NoLicenseContextKeySupported;
             // Order matters: the first matching arm wins, so a ULF license with no key is reported
             // as UlfNoHardwareCheck, not NoKeyInLicenseContext.
-            var (secondLevelErrorType, moreStructuredErrorMessage) = contextValidation switch
+            var (secondLevelErrorType, errorMessage) = contextValidation switch
             {
                 { NoKeyInLicenseContext: true, LicenseType: Quabevia.Licensing.EntitlementResolver.License.Xml.Schema.LicenseType.ULF } => ("UlfNoHardwareCheck", "Skipped validation check"),
                 { NoKeyInLicenseContext: true } => ("NoKeyInLicenseContext", "Skipped validation check"),
@@ -134,7 +134,6 @@ namespace Quabevia.Licensing.Client.Analytics
             // e.g. "BindingValidation.NoKeyInLicenseContext"; with no match it is just
             // "BindingValidation".
             var errorType = string.IsNullOrEmpty(secondLevelErrorType) ? ErrorBindingValidation : $"{ErrorBindingValidation}.{secondLevelErrorType}";
-            var errorMessage = moreStructuredErrorMessage;
 
             SendError(errorType, errorMessage, new Dictionary<string, object>
             {
