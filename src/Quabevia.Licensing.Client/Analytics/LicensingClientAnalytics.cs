@@ -66,11 +66,11 @@ namespace Quabevia.Licensing.Client.Analytics
 
             var filename = new FileInfo(entitlementGroup.Path).Name;
             // Two fields are sent as empty strings.
-            var enhanceLoadedEvent = new EntitlementGroupLoadedEvent(filename, entitlementGroup.Identifier,
+            var groupLoadedEvent = new EntitlementGroupLoadedEvent(filename, entitlementGroup.Identifier,
                 entitlementGroup.ValidationErrors ?? Enumerable.Empty<EntitlementGroupError>(), entitlementGroup.ValidFrom,
                 entitlementGroup.ValidTo, entitlementGroup.LicenseType, entitlementGroup.ProductName,
                 entitlementGroup.ProductType, reason, "", entitlementGroup.UpdateDate, "");
-            enhanceLoadedEvent.Send();
+            groupLoadedEvent.Send();
         }
 
         public static ClientCliCommandSpan ClientCliCommandSpan(string command)
