@@ -19,7 +19,7 @@ namespace Quabevia.Licensing.Client.Analytics
         /// </summary>
         public IList<EntitlementGrantEvent.GrantItem> GetNewGrantSinceLastAuditAndUpdateCache(IEnumerable<AuditItem> requestAudits)
         {
-            var grantItem = new List<EntitlementGrantEvent.GrantItem>();
+            var newGrants = new List<EntitlementGrantEvent.GrantItem>();
 
             foreach (AuditItem auditItem in requestAudits)
             {
@@ -33,12 +33,12 @@ namespace Quabevia.Licensing.Client.Analytics
 
                 if (!m_CachedGrants.Contains(key))
                 {
-                    grantItem.Add(new (auditItem));
+                    newGrants.Add(new (auditItem));
                     m_CachedGrants.Add(key);
                 }
             }
 
-            return grantItem;
+            return newGrants;
         }
 
         static string MakeKey(AuditItem auditItem)
