@@ -183,20 +183,20 @@ public class BatchedRemoteAuditService : IAuditService, IDisposable
     /// Both identifiers must be present and non-empty; otherwise KeyNotFoundException is thrown and
     /// nothing is queued.
     /// </summary>
-    private (string userId, string machineIdentifiers) GetIdentificationData(IContextProvider context)
+    private (string userId, string machineIdentifier) GetIdentificationData(IContextProvider context)
     {
         if (!context.TryGetValue(m_ContextConfiguration.UserIdentifierKey, out var userId) || string.IsNullOrEmpty(userId))
         {
             throw new KeyNotFoundException($"Key '{m_ContextConfiguration.UserIdentifierKey}' not found in context");
         }
-        if (!context.TryGetValue(m_ContextConfiguration.MachineIdentifierKey, out var machineIdentifiers) || string.IsNullOrEmpty(machineIdentifiers))
+        if (!context.TryGetValue(m_ContextConfiguration.MachineIdentifierKey, out var machineIdentifier) || string.IsNullOrEmpty(machineIdentifier))
         {
             throw new KeyNotFoundException($"Key '{m_ContextConfiguration.MachineIdentifierKey}' not found in context");
         }
-        return (userId, machineIdentifiers);
+        return (userId, machineIdentifier);
     }
 
-    internal void OnTick(object? obj)
+    internal void OnTick(object? state)
     {
         // Runs on a timer thread without being awaited; send errors are handled inside PostQueue.
         m_BatchAuditPublisher.PostQueue();
