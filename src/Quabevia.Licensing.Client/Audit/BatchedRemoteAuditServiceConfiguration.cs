@@ -15,11 +15,9 @@ public class BatchedRemoteAuditServiceConfiguration : IBatchedRemoteAuditService
     public BatchedRemoteAuditServiceConfiguration(IServicesConfiguration configuration)
     {
         Uri? remote = null;
-        var baseUrlIsValid = configuration.TryGetConfiguration<string>("RemoteAuditPublisherEntitlementBaseUrl", out var url) &&
-                             CommonUtils.TryGetValidServiceUrl(url, out remote) &&
-                             Uri.TryCreate($"{remote.AbsoluteUri.TrimEnd('/')}/v1/audit/entitlements", UriKind.Absolute, out remote);
-
-        IsValid = baseUrlIsValid;
+        IsValid = configuration.TryGetConfiguration<string>("RemoteAuditPublisherEntitlementBaseUrl", out var url) &&
+                  CommonUtils.TryGetValidServiceUrl(url, out remote) &&
+                  Uri.TryCreate($"{remote.AbsoluteUri.TrimEnd('/')}/v1/audit/entitlements", UriKind.Absolute, out remote);
 
         if (IsValid)
         {
