@@ -58,10 +58,8 @@ public abstract class MultiClientPipeServerBase : IDisposable
         IPipeHandlerFactory pipeHandlerFactory,
         int maxConnections = 20)
     {
-        var type = GetType();
-
         Log = logger;
-        m_IpcServerType = type.Name;
+        m_IpcServerType = GetType().Name;
 
         if (string.IsNullOrWhiteSpace(pipeName))
         {
