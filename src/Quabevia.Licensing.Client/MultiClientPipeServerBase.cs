@@ -286,9 +286,9 @@ public abstract class MultiClientPipeServerBase : IDisposable
             // message.
             if (exception is AggregateException aggregateException)
             {
-                foreach (var innerAggregateException in aggregateException.Flatten().InnerExceptions)
+                foreach (var innerException in aggregateException.Flatten().InnerExceptions)
                 {
-                    LicensingClientAnalytics.SendIpcError($"{innerAggregateException.Message}, {innerAggregateException.Source}");
+                    LicensingClientAnalytics.SendIpcError($"{innerException.Message}, {innerException.Source}");
                 }
             }
             else
