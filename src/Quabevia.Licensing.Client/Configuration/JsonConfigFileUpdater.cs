@@ -82,7 +82,7 @@ namespace Quabevia.Licensing.Client.Configuration
                     configuration.SetValue(key, value);
                 }
 
-                m_FileSystem.WriteAllText(m_ConfigFilePath, configuration.GetJsonString);
+                m_FileSystem.WriteAllText(m_ConfigFilePath, configuration.JsonString);
 
                 // The written pairs are removed only after the write, so a failed save keeps the
                 // updates for a later retry, and a value queued during the save waits for the next.

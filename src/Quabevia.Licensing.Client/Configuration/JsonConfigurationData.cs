@@ -23,6 +23,6 @@ namespace Quabevia.Licensing.Client.Configuration
             m_Root[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
         }
 
-        public string GetJsonString => m_Root.ToString(Formatting.Indented);
+        public string JsonString => m_Root.ToString(Formatting.Indented);
     }
 }
