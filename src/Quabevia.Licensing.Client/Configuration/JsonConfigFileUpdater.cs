@@ -15,7 +15,7 @@ namespace Quabevia.Licensing.Client.Configuration
     /// </summary>
     public sealed class JsonConfigFileUpdater : IConfigFileUpdater, IDisposable
     {
-        private ConcurrentDictionary<string, object> m_ConfigKeyValueList = new ConcurrentDictionary<string, object>();
+        private ConcurrentDictionary<string, object> m_QueuedUpdates = new ConcurrentDictionary<string, object>();
         private string m_ConfigFilePath;
         private IFileSystem m_FileSystem;
         private Mutex m_Mutex;
@@ -44,7 +44,7 @@ namespace Quabevia.Licensing.Client.Configuration
         public IConfigFileUpdater AddOrUpdate(string key, object value)
         {
             // A repeated key keeps only the latest value.
-            m_ConfigKeyValueList.AddOrUpdate(
+            m_QueuedUpdates.AddOrUpdate(
                 key: key,
                 addValueFactory: (string v) => { return value; },
                 updateValueFactory: (string k, object v) => { return value; });
@@ -57,7 +57,7 @@ namespace Quabevia.Licensing.Client.Configuration
             errorMessage = string.Empty;
 
             // With nothing queued, the file and the lock are never touched.
-            if (m_ConfigKeyValueList.Count == 0)
+            if (m_QueuedUpdates.Count == 0)
             {
                 return true;
             }
@@ -76,7 +76,7 @@ namespace Quabevia.Licensing.Client.Configuration
 
                 var configuration = new JsonConfigurationData(File.ReadAllText(m_ConfigFilePath));
 
-                var queued = m_ConfigKeyValueList.ToArray();
+                var queued = m_QueuedUpdates.ToArray();
                 foreach (var (key, value) in queued)
                 {
                     configuration.SetValue(key, value);
@@ -88,7 +88,7 @@ namespace Quabevia.Licensing.Client.Configuration
                 // updates for a later retry, and a value queued during the save waits for the next.
                 foreach (var pair in queued)
                 {
-                    m_ConfigKeyValueList.TryRemove(pair);
+                    m_QueuedUpdates.TryRemove(pair);
                 }
 
                 return true;
