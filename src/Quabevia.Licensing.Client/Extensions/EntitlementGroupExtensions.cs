@@ -51,24 +51,24 @@ namespace Quabevia.Licensing.Client.Extensions
                 entitlementGroupChangeDetails.Add(new EntitlementGroupChangeDetails(EntitlementGroupChangeReason.EntitlementGroupAdded, addedEntitlementGroups));
             }
 
-            var unchangedInvalidEntitlementGroups = new List<IEntitlementGroup>();
+            var unpairedInvalidEntitlementGroups = new List<IEntitlementGroup>();
 
             // These are invalid groups that exist on only one side: invalid ones that vanished,
             // plus new ones that arrive already invalid. Both are reported as
             // ValidationErrorsModified and kept out of the pairing below.
-            unchangedInvalidEntitlementGroups.AddRange(previousInvalidEntitlementGroups.Where(prev => !currentEntitlementGroups.Any(curr => curr.Identifier.Equals(prev.Identifier, StringComparison.Ordinal))));
-            unchangedInvalidEntitlementGroups.AddRange(invalidEntitlementGroups.Where(curr => !previousEntitlementGroups.Any(prev => prev.Identifier.Equals(curr.Identifier, StringComparison.Ordinal))));
+            unpairedInvalidEntitlementGroups.AddRange(previousInvalidEntitlementGroups.Where(prev => !currentEntitlementGroups.Any(curr => curr.Identifier.Equals(prev.Identifier, StringComparison.Ordinal))));
+            unpairedInvalidEntitlementGroups.AddRange(invalidEntitlementGroups.Where(curr => !previousEntitlementGroups.Any(prev => prev.Identifier.Equals(curr.Identifier, StringComparison.Ordinal))));
 
-            if (unchangedInvalidEntitlementGroups.Any())
+            if (unpairedInvalidEntitlementGroups.Any())
             {
-                entitlementGroupChangeDetails.Add(new EntitlementGroupChangeDetails(EntitlementGroupChangeReason.ValidationErrorsModified, unchangedInvalidEntitlementGroups));
+                entitlementGroupChangeDetails.Add(new EntitlementGroupChangeDetails(EntitlementGroupChangeReason.ValidationErrorsModified, unpairedInvalidEntitlementGroups));
             }
 
             // Both sides are sorted by Identifier and zipped by position. This pairs matching
             // groups only if, after the exclusions, both sides hold the same identifiers. Zip
             // stops at the shorter sequence, so any extra items are dropped without an error.
-            var previousCurrentChanged = previousEntitlementGroups.Except(removedEntitlementGroups).Except(unchangedInvalidEntitlementGroups).OrderBy(x => x.Identifier).Zip(
-                currentEntitlementGroups.Except(addedEntitlementGroups).Except(unchangedInvalidEntitlementGroups).OrderBy(x => x.Identifier));
+            var previousCurrentChanged = previousEntitlementGroups.Except(removedEntitlementGroups).Except(unpairedInvalidEntitlementGroups).OrderBy(x => x.Identifier).Zip(
+                currentEntitlementGroups.Except(addedEntitlementGroups).Except(unpairedInvalidEntitlementGroups).OrderBy(x => x.Identifier));
 
             var groupUpdatesDictionary = new Dictionary<EntitlementGroupChangeReason, IList<IEntitlementGroup>>();
 
