@@ -67,7 +67,7 @@ namespace Quabevia.Licensing.Client.Extensions
             // Both sides are sorted by Identifier and zipped by position. This pairs matching
             // groups only if, after the exclusions, both sides hold the same identifiers. Zip
             // stops at the shorter sequence, so any extra items are dropped without an error.
-            var previousCurrentChanged = previousEntitlementGroups.Except(removedEntitlementGroups).Except(unpairedInvalidEntitlementGroups).OrderBy(x => x.Identifier).Zip(
+            var previousCurrentPairs = previousEntitlementGroups.Except(removedEntitlementGroups).Except(unpairedInvalidEntitlementGroups).OrderBy(x => x.Identifier).Zip(
                 currentEntitlementGroups.Except(addedEntitlementGroups).Except(unpairedInvalidEntitlementGroups).OrderBy(x => x.Identifier));
 
             var groupUpdatesDictionary = new Dictionary<EntitlementGroupChangeReason, IList<IEntitlementGroup>>();
@@ -83,7 +83,7 @@ namespace Quabevia.Licensing.Client.Extensions
                 groupUpdatesDictionary[key].Add(value);
             }
 
-            foreach ((IEntitlementGroup prev, IEntitlementGroup curr) in previousCurrentChanged)
+            foreach ((IEntitlementGroup prev, IEntitlementGroup curr) in previousCurrentPairs)
             {
                 // Contains uses the entitlement type's own equality, so a changed entitlement
                 // shows up as both added and removed.
