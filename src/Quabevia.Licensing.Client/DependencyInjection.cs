@@ -183,7 +183,7 @@ namespace Quabevia.Licensing.Client
         public static void SetHttpClientDefaultProxyCredentials(this IServiceProvider provider)
         {
             var config = provider.GetService<IConfiguration>();
-            var enableProxyAutoconfig = config.GetValue<bool>("enableProxyAutoconfig", false);
+            var enableProxyAutoconfig = config.GetValue<bool>(LicensingClientConfiguration.EnableProxyAutoconfigKey, LicensingClientConfiguration.EnableProxyAutoconfigDefault);
             if (enableProxyAutoconfig)
                 // set default proxy credentials
                 HttpClient.DefaultProxy.Credentials = provider.GetRequiredService<ICredentials>();
