@@ -642,7 +642,7 @@ namespace Quabevia.Licensing.Client
                 // The audit log has its own log4net repository and file, kept apart from the main
                 // client log. It rolls at 10 MB and keeps 5 files.
                 var localLoggerFactory = new Log4NetProviderBuilder(Logging.AuditRepositoryName)
-                    .WithRollingFile(Logging.AuditFilePath, "%utcdate{yyyy-MM-dd HH:mm:ss.fff} %message%newline",
+                    .WithRollingFile(Logging.AuditFilePath, Logging.AuditPattern,
                         maxFileSizeMb: 10, maxBackups: 5)
                     .ToLoggerFactory();
                 var localAuditService = new LoggerAuditService(localLoggerFactory.CreateLogger<LoggerAuditService>());
