@@ -261,7 +261,7 @@ namespace Quabevia.Licensing.Client
             if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable("TestingEnvironment")))
             {
                 config.AddInMemoryCollection(new Dictionary<string, string>
-                    { { "licensingDisableAnalytics", "true" } });
+                    { { LicensingClientAnalytics.LicensingClientDisableAnalyticsConfigKey, "true" } });
             };
             return config;
         }
@@ -291,8 +291,8 @@ namespace Quabevia.Licensing.Client
             // An explicit user agent from the environment wins. Otherwise
             // QUABEVIA_THISISABUILDMACHINE set to "1" (ignoring case) marks the run as a build
             // machine, and in any other case the product name taken from the assembly is used.
-            var userAgent = Environment.GetEnvironmentVariable("QUABEVIA_LICENSING_USER_AGENT") ??
-                            ((Environment.GetEnvironmentVariable("QUABEVIA_THISISABUILDMACHINE")?.Equals("1",
+            var userAgent = Environment.GetEnvironmentVariable(LicensingClientAnalytics.UserAgentEnvironmentVariable) ??
+                            ((Environment.GetEnvironmentVariable(LicensingClientAnalytics.UserAgentBokkenEnvironmentVariable)?.Equals("1",
                                 StringComparison
                                     .OrdinalIgnoreCase) ?? false)
                                 ? "CI.Quabevia.BuildMachine"
@@ -301,8 +301,8 @@ namespace Quabevia.Licensing.Client
                 x.WithSourceName("Licensing.Client")
                     .WithConfiguration(new ConfigurationBuilder()
                         .AddConfigurationToMappedKey(new MappedKeyConfigurationSource(p.GetService<IConfiguration>())
-                            .AddMapping("licensingDisableAnalytics", AnalyticConfiguration.IsAnalyticsDisabledConfigKey)
-                            .AddMapping("optOutAnalyticsCache", AnalyticConfiguration.IsAnalyticsOptedOutConfigKey))
+                            .AddMapping(LicensingClientAnalytics.LicensingClientDisableAnalyticsConfigKey, AnalyticConfiguration.IsAnalyticsDisabledConfigKey)
+                            .AddMapping(LicensingClientAnalytics.AnalyticsOptOutStatusCacheConfigKey, AnalyticConfiguration.IsAnalyticsOptedOutConfigKey))
                         .Build())
                     .WithCommonHeader(new Dictionary<string, string>
                     {
