@@ -13,9 +13,9 @@ namespace Quabevia.Licensing.Client.Analytics
         /// </summary>
         public ClientSpanBase(string name) : base(name)
         {
-            AddData("eventId", Activity?.Id);
-            AddData("parentId", Activity?.ParentId);
-            AddData("ts", Activity?.StartTimeUtc.ToUnixTimeMilliseconds());
+            AddData(LicensingClientAnalytics.CommonFieldEventId, Activity?.Id);
+            AddData(LicensingClientAnalytics.CommonFieldParentId, Activity?.ParentId);
+            AddData(LicensingClientAnalytics.CommonFieldTs, Activity?.StartTimeUtc.ToUnixTimeMilliseconds());
         }
 
         /// <summary>
