@@ -1,8 +1,8 @@
 namespace Quabevia.Licensing.Client.Utilities
 {
     /// <summary>
-    /// Codes the client itself gives to failures of cloud licensing flows. Their numbers are not in
-    /// the tree; they follow the non-HTTP licensing codes that start at 1500.
+    /// Codes the client itself gives to failures of cloud licensing flows. They follow the non-HTTP
+    /// licensing codes that start at 1500.
     /// </summary>
     public enum ClientGenesisResponseCode
     {
