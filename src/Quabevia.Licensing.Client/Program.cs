@@ -40,9 +40,9 @@ namespace Quabevia.Licensing.Client
                     if (!notParsed.Errors.All(err => err is VersionRequestedError or HelpRequestedError))
                     {
                         Console.WriteLine($"One or more errors occurred while parsing the command line arguments ({string.Join(" ", args)}): {string.Join(", ", notParsed.Errors)}");
-                        return 33;
+                        return (int)ExitCode.ParsingError;
                     }
-                    return 0; // CommandLine.Parser will print help/version info
+                    return (int)ExitCode.Success; // CommandLine.Parser will print help/version info
                 }
 
                 if (res is Parsed<Options> parsed)
@@ -87,19 +87,19 @@ namespace Quabevia.Licensing.Client
                 }
 
                 // Reached only if the parse result is neither Parsed nor NotParsed.
-                return 1000;
+                return (int)ExitCode.UnknownError;
             }
             catch (ContextProviderException ex)
             {
                 Console.WriteLine(ex.Message);
                 logger.LogError(ex, "Exception caught while creating context provider");
-                return 5;
+                return (int)ExitCode.ContextInitializationFailed;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("An unexpected error has occured: " + ex);
                 logger.LogError(ex, "An unexpected error has occured");
-                return 1000;
+                return (int)ExitCode.UnknownError;
             }
         }
 
