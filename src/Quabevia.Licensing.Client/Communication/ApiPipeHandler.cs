@@ -41,8 +41,8 @@ namespace Quabevia.Licensing.Client.Communication
                 // The raw bytes are decoded as UTF-8 for the log and the response text, whatever
                 // their actual encoding.
                 var errMsg = "Unable to parse request message: " + Encoding.UTF8.GetString(messageBytes);
-                var errRequest = CreateErrorResponse(IpcResponseCode.UnsupportedMediaType, errMsg, ex);
-                SendResponse("UnknownRequest", errRequest, ipcRequestSpan);
+                var errorResponse = CreateErrorResponse(IpcResponseCode.UnsupportedMediaType, errMsg, ex);
+                SendResponse("UnknownRequest", errorResponse, ipcRequestSpan);
                 return;
             }
 
@@ -64,9 +64,9 @@ namespace Quabevia.Licensing.Client.Communication
             }
             else
             {
-                var errRequest = CreateErrorResponse(IpcResponseCode.UnsupportedMediaType,
+                var errorResponse = CreateErrorResponse(IpcResponseCode.UnsupportedMediaType,
                     $"Unable to parse request message");
-                SendResponse("UnknownRequest", errRequest, ipcRequestSpan);
+                SendResponse("UnknownRequest", errorResponse, ipcRequestSpan);
             }
         }
         
