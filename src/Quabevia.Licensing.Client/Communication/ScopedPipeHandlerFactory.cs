@@ -121,7 +121,7 @@ namespace Quabevia.Licensing.Client.Communication
                          NullLogger.Instance;
             // The logger and stream are passed explicitly; all other constructor arguments are
             // resolved from the per-connection scope.
-            var pipeHandler = (IPipeHandler) ActivatorUtilities.CreateInstance<TPipeHandler>(pipeScope.ServiceProvider, logger, serverStream);
+            var pipeHandler = ActivatorUtilities.CreateInstance<TPipeHandler>(pipeScope.ServiceProvider, logger, serverStream);
             return new PipeConnection(pipeHandler, pipeScope);
         }
     }
