@@ -29,9 +29,9 @@ internal class ReturnLicenseController : Controller<ReturnLicenseRequest>
         {
             if (!m_Orchestrator.TryReturnLicense(m_PipeContext.SessionId))
             {
-                var licenseSessionDestroyedMessage = "Did not return license for sessionId: " + m_PipeContext.SessionId + ". Other Editor(s) may be using the current license.";
-                m_Logger.LogInformation(licenseSessionDestroyedMessage);
-                return UpdateLicensesAndCreateResponse(request, false, licenseSessionDestroyedMessage);
+                var notReturnedMessage = "Did not return license for sessionId: " + m_PipeContext.SessionId + ". Other Editor(s) may be using the current license.";
+                m_Logger.LogInformation(notReturnedMessage);
+                return UpdateLicensesAndCreateResponse(request, false, notReturnedMessage);
             }
 
             return UpdateLicensesAndCreateResponse(request, true);
