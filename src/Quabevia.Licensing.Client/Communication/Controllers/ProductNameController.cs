@@ -14,8 +14,8 @@ internal class ProductNameController : Controller<ProductNameRequest>
         m_Logger = logger;
         m_Orchestrator = orchestrator;
     }
-    private const int k_SuccessResponseStatus = 200;
-    private const int k_FailureResponseStatus = 412;
+    private const int k_SuccessResponseCode = 200;
+    private const int k_FailureResponseCode = 412;
 
     /// <summary>
     /// An empty product name and a disabled floating mode are both answered with 200, so callers
@@ -28,7 +28,7 @@ internal class ProductNameController : Controller<ProductNameRequest>
             m_Logger.LogInformation("No productName found, ignore");
             return new ProductNameResponse
             {
-                ResponseCode = k_SuccessResponseStatus
+                ResponseCode = k_SuccessResponseCode
             };
         }
 
@@ -38,7 +38,7 @@ internal class ProductNameController : Controller<ProductNameRequest>
 
             return new ProductNameResponse()
             {
-                ResponseCode = k_SuccessResponseStatus
+                ResponseCode = k_SuccessResponseCode
             };
         }
 
@@ -46,13 +46,13 @@ internal class ProductNameController : Controller<ProductNameRequest>
         {
             return new ProductNameResponse
             {
-                ResponseCode = k_SuccessResponseStatus
+                ResponseCode = k_SuccessResponseCode
             };
         }
 
         return new ProductNameResponse
         {
-            ResponseCode = k_FailureResponseStatus
+            ResponseCode = k_FailureResponseCode
         };
 
     }
