@@ -87,24 +87,24 @@ internal class ManualLicenseActivationCommandExecutor : IExecutor
     /// Wraps the folder path, product name and version into a ManualLicenseActivationRequest and
     /// prints whatever the service returns.
     /// </summary>
-    private async Task<Result<ExitCode>> GenerateLicenseActivationFile(string optionsGenerateAlf, string optionsAlfProductName, string optionsAlfProductVersion)
+    private async Task<Result<ExitCode>> GenerateLicenseActivationFile(string folderPath, string productName, string productVersion)
     {
         await m_Output.WriteLineAsync("Generating license activation file ...");
 
         var request = new
             ManualLicenseActivationRequest()
             {
-                FilePath = optionsGenerateAlf,
-                ProductName = optionsAlfProductName,
-                ProductVersion = optionsAlfProductVersion
+                FilePath = folderPath,
+                ProductName = productName,
+                ProductVersion = productVersion
             };
-        var entitlement = m_LicenseActivationService.ProcessEntitlementActivationRequest(request);
-        if (entitlement.Success)
+        var result = m_LicenseActivationService.ProcessEntitlementActivationRequest(request);
+        if (result.Success)
         {
-            await m_Output.WriteLineAsync(entitlement.Value);
+            await m_Output.WriteLineAsync(result.Value);
             return Result.Ok(ExitCode.Success);
         }
-        await m_Output.WriteLineAsync(entitlement.Error);
+        await m_Output.WriteLineAsync(result.Error);
         return Result.Fail<ExitCode>("Failed to generate license activation file.", ExitCode.GenerateLicenseActivationFailed);
     }
 }
