@@ -63,9 +63,9 @@ internal class PackageCommandExecutor : IExecutor, IDisposable
     /// <summary>
     /// Prints only package ids, one per line, in the order the list holds them.
     /// </summary>
-    private async Task PrintPackageList(PackageAccessControlList remotePackageAccessControlList)
+    private async Task PrintPackageList(PackageAccessControlList packageAccessControlList)
     {
-        foreach (var package in remotePackageAccessControlList.LicensedPackages)
+        foreach (var package in packageAccessControlList.LicensedPackages)
         {
             await m_Output.WriteLineAsync(package.Id)
                 .ConfigureAwait(false);
@@ -114,8 +114,8 @@ internal class PackageCommandExecutor : IExecutor, IDisposable
     {
         // The path is built only to test for the file and to name it in the message; loading goes
         // through GetLocalPackageAccessControlList.
-        var localPackageDataPath = Path.Combine(QuabeviaPaths.QuabeviaUserDirectory, "licenses", "packages");
-        var paclFile = Path.Combine(localPackageDataPath, "packageAccessControlList.xml");
+        var localPackageDataPath = Path.Combine(QuabeviaPaths.QuabeviaUserDirectory, "licenses", PackageService.k_PackagesDirectoryName);
+        var paclFile = Path.Combine(localPackageDataPath, PackageService.k_PackageAccessControlListFileName);
 
         await m_Output.WriteLineAsync("LicensedPackages in bundled package access control list:")
             .ConfigureAwait(false);
