@@ -13,14 +13,14 @@ internal class SyncEntitlementsCommandExecutor : IExecutor
     private readonly TextWriter m_Output;
     private readonly ILogger<SyncEntitlementsCommandExecutor> m_Logger;
     private readonly IReplicationService m_Replicator;
-    private readonly string m_productType;
+    private readonly string m_ProductType;
 
     public SyncEntitlementsCommandExecutor(Options opts, TextWriter output, ILogger<SyncEntitlementsCommandExecutor> logger, IReplicationService replicationService)
     {
         m_Output = output;
         m_Logger = logger;
         m_Replicator = replicationService;
-        m_productType = opts.ProductType;
+        m_ProductType = opts.ProductType;
     }
 
     public async Task<ExitCode> RunAsync()
@@ -36,7 +36,7 @@ internal class SyncEntitlementsCommandExecutor : IExecutor
             return ExitCode.ReplicationServiceInitializationFailed;
         }
 
-        var success = await m_Replicator.Replicate(ConvertToProductType(m_productType));
+        var success = await m_Replicator.Replicate(ConvertToProductType(m_ProductType));
 
         analyticEvent.SetIsSuccess(success);
 
