@@ -82,10 +82,9 @@ namespace Quabevia.Licensing.Client.Communication.Controllers
             // Wait for all licenses to be updated, handling any exceptions.
             try
             {
-                var array = tasksPerFileHandlers.Values.ToArray();
                 // WaitAll throws an AggregateException if any task faulted, but only after all
                 // have finished. Catching it lets the loop below still report each task.
-                Task.WaitAll(array);
+                Task.WaitAll(tasksPerFileHandlers.Values.ToArray());
             }
             catch (Exception e)
             {
@@ -142,11 +141,9 @@ namespace Quabevia.Licensing.Client.Communication.Controllers
 
             try
             {
-                var val = Task.FromResult(m_Orchestrator.OnClientHandshakeSuccess(m_PipeContext, productType)
+                return Task.FromResult(m_Orchestrator.OnClientHandshakeSuccess(m_PipeContext, productType)
                     .WithValue("Successfully updated floating license")
                     .WithCode(200, 500));
-
-                return val;
             }
             catch (Exception e)
             {
