@@ -67,15 +67,15 @@ namespace Quabevia.Licensing.Client.CommandExecutors
             }
             try
             {
-                var responseObject = JsonConvert.DeserializeObject<ProblemDetails>(responseContent);
+                var problemDetails = JsonConvert.DeserializeObject<ProblemDetails>(responseContent);
                 // JSON that parses but has no Title is printed raw rather than as problem details.
-                if (responseObject is null || string.IsNullOrWhiteSpace(responseObject.Title))
+                if (problemDetails is null || string.IsNullOrWhiteSpace(problemDetails.Title))
                 {
                     m_Output.WriteLine(responseContent);
                 }
                 else
                 {
-                    m_Output.WriteLine($"[{responseObject}]");
+                    m_Output.WriteLine($"[{problemDetails}]");
                 }
             }
             catch (JsonException)
