@@ -336,7 +336,7 @@ namespace Quabevia.Licensing.Client.CommandExecutors
                 return Result.Fail("Cli authentication is invalid", ExitCode.InvalidCredentials);
             }
 
-            var result = await m_GenesisLicensingService.ActivateUlfLicense(serial, "2017.2.0", false);
+            var result = await m_GenesisLicensingService.ActivateUlfLicense(serial, IGenesisLicensingService.QuabeviaVersionFallback, false);
 
             if (result.Success)
             {
@@ -347,7 +347,7 @@ namespace Quabevia.Licensing.Client.CommandExecutors
                 return Result.Ok(ExitCode.Success);
             }
 
-            await m_Output.WriteLineAsync($"{"An error occured while trying to activate the ULF license."} {result.Error} ({result.Code})");
+            await m_Output.WriteLineAsync($"An error occured while trying to activate the ULF license. {result.Error} ({result.Code})");
             return Result.Fail("An error occured while trying to activate the ULF license.", ExitCode.UlfActivationFailed);
         }
 
@@ -366,7 +366,7 @@ namespace Quabevia.Licensing.Client.CommandExecutors
                 return Result.Ok(ExitCode.Success);
             }
 
-            await m_Output.WriteLineAsync($"{"An error occured while trying to update the ULF license."} {result.Error} ({result.Code})");
+            await m_Output.WriteLineAsync($"An error occured while trying to update the ULF license. {result.Error} ({result.Code})");
             return Result.Fail("An error occured while trying to update the ULF license.", ExitCode.UlfUpdateFailed);
         }
 
@@ -380,7 +380,7 @@ namespace Quabevia.Licensing.Client.CommandExecutors
                 return Result.Ok(ExitCode.Success);
             }
 
-            await m_Output.WriteLineAsync($"{"An error occured while trying to return the ULF license."} {result.Error} ({result.Code})");
+            await m_Output.WriteLineAsync($"An error occured while trying to return the ULF license. {result.Error} ({result.Code})");
             return Result.Fail("An error occured while trying to return the ULF license.", ExitCode.UlfReturnFailed);
         }
 

@@ -33,7 +33,7 @@ namespace Quabevia.Licensing.Client.Communication.Controllers
         {
             // The async activation is blocked on synchronously because HandleRequest returns a
             // Response, not a Task.
-            var activationResult = m_GenesisLicensingService.ActivateUlfLicense(request.Serial, "2017.2.0", request.ForceUpdateLicense)
+            var activationResult = m_GenesisLicensingService.ActivateUlfLicense(request.Serial, IGenesisLicensingService.QuabeviaVersionFallback, request.ForceUpdateLicense)
                 .ConfigureAwait(false).GetAwaiter().GetResult();
             
             if (activationResult.Success)
