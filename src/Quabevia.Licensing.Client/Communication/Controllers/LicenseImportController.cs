@@ -4,14 +4,13 @@ using System.IO;
 using System.Linq;
 using Quabevia.Licensing.Client.Services;
 using Quabevia.Licensing.Client.Services.Helpers;
+using Quabevia.Licensing.EntitlementContext;
 using Quabevia.Licensing.EntitlementResolver;
 using Quabevia.Licensing.EntitlementResolver.Ulf;
 using Quabevia.Licensing.Infrastructure;
 using Quabevia.Licensing.Ipc.Messages;
 using Quabevia.Licensing.Platform;
 using Quabevia.Licensing.Platform.FileSystem;
-using EntitlementResolverStore = Quabevia.Licensing.EntitlementResolver.ILicensePublicKeyCertificateStore;
-using ContextProvider = Quabevia.Licensing.EntitlementContext.IContextProvider;
 namespace Quabevia.Licensing.Client.Communication.Controllers;
 
 public partial class LicenseImportController : Controller<LicenseImportRequest>
@@ -19,13 +18,13 @@ public partial class LicenseImportController : Controller<LicenseImportRequest>
     private readonly ILogger<LicenseImportController> m_Logger;
     private readonly IEntitlementResolverProvider m_EntitlementResolverProvider;
     private readonly IFileSystem m_FileSystem;
-    private readonly EntitlementResolverStore m_CertificateStore;
-    private readonly ContextProvider m_ContextProvider;
+    private readonly ILicensePublicKeyCertificateStore m_CertificateStore;
+    private readonly IContextProvider m_ContextProvider;
     private readonly IContextValidator m_ContextValidator;
     private readonly IRuntimeInfo m_RuntimeInfo;
     public LicenseImportController(ILogger<LicenseImportController> logger,
-        EntitlementResolverStore certificateStore,
-        ContextProvider contextProvider,
+        ILicensePublicKeyCertificateStore certificateStore,
+        IContextProvider contextProvider,
         IContextValidator contextValidator,
         IRuntimeInfo runtimeInfo,
         IEntitlementResolverProvider entitlementResolverProvider,
