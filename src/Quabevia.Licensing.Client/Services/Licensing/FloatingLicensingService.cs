@@ -77,10 +77,10 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                 // The toolset goes first with '?' and the product type is appended with '&'.
                 // Unknown is never sent. For example, toolset abc with product X gives
                 // /v1/license/floating?toolset=abc&productType=X.
-                var logTags = m_Configuration.Toolset;
-                if (!String.IsNullOrEmpty(logTags))
+                var toolset = m_Configuration.Toolset;
+                if (!String.IsNullOrEmpty(toolset))
                 {
-                    route += $"?toolset={logTags}";
+                    route += $"?toolset={toolset}";
                     if (productType != ProductType.Unknown)
                     {
                         route += $"&productType={productType}";
