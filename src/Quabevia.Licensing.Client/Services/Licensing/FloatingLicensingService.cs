@@ -379,10 +379,10 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                 { "HashedUserIdentifier", CalculateHashedUserIdentifier(clientContext.UserIdentifier)},
                 { "ClientContext", JsonConvert.SerializeObject(clientContext)}
             };
-            using var requestConent = HttpExtensions.CreateJsonRequestContent(content);
+            using var requestContent = HttpExtensions.CreateJsonRequestContent(content);
             try
             {
-                var response = await m_HttpClient.PostAsync(new Uri("/v1/report/usage/products", UriKind.Relative), requestConent).ConfigureAwait(false);
+                var response = await m_HttpClient.PostAsync(new Uri("/v1/report/usage/products", UriKind.Relative), requestContent).ConfigureAwait(false);
                 if (response.IsSuccessStatusCode)
                 {
                     return Result.Ok();
