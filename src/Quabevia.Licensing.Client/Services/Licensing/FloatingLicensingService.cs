@@ -55,7 +55,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
 
             if (!m_Configuration.IsValid)
             {
-                errorMessage = "Invalid servicesConfiguration for licensing. Make sure the licensingServiceBaseUrl servicesConfiguration is a valid URL";
+                errorMessage = LicensingServiceConfiguration.InvalidErrorMessage;
                 return false;
             }
 
