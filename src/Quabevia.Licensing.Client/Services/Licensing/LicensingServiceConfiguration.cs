@@ -14,7 +14,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
     /// </summary>
     public class LicensingServiceConfiguration
     {
-        private readonly ILogger<LicensingServiceConfiguration> k_Logger;
+        private readonly ILogger<LicensingServiceConfiguration> m_Logger;
 
         internal const string LicensingServiceBaseUrlConfigKey = "licensingServiceBaseUrl";
 
@@ -37,7 +37,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
         public LicensingServiceConfiguration(ILogger<LicensingServiceConfiguration> logger, IServicesConfiguration? servicesConfiguration, ClientContextConfiguration? clientContextConfiguration = null)
         {
             m_ServicesConfiguration = servicesConfiguration;
-            k_Logger = logger;
+            m_Logger = logger;
             // The registered instance is shared (e.g. with the remote audit), so a key chosen here
             // holds for its users too.
             ClientContextConfiguration = clientContextConfiguration ?? new ClientContextConfiguration(servicesConfiguration);
@@ -101,7 +101,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                 }
                 catch (Exception e)
                 {
-                    k_Logger.LogError(e, "Could not parse {ConfigKey}, exceptionMessage: {ExceptionMessage}", OfflineValidityEndingNotificationIntervalDaysKey, e.Message);
+                    m_Logger.LogError(e, "Could not parse {ConfigKey}, exceptionMessage: {ExceptionMessage}", OfflineValidityEndingNotificationIntervalDaysKey, e.Message);
                 }
 
                 return null;
@@ -123,7 +123,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
 
                 if (timeoutSeconds is < k_MinimumLicensingServerTimeoutSeconds or > k_MaximumLicensingServerTimeoutSeconds)
                 {
-                    k_Logger.LogWarning(
+                    m_Logger.LogWarning(
                         "Capping {LicensingServiceTimeoutSecondsConfigKey}'s value of {TimeoutSeconds} to be between {MinimumLicensingServerTimeoutSeconds} and {MaximumLicensingServerTimeoutSeconds}",
                         LicensingServiceTimeoutSecondsConfigKey,
                         timeoutSeconds,
