@@ -52,9 +52,9 @@ namespace Quabevia.Licensing.Client.Services.Licensing
 
                 // A value that is present but not a valid service URL is treated the same as a
                 // missing one and yields null.
-                if (m_ServicesConfiguration.TryGetConfiguration(LicensingServiceBaseUrlConfigKey, out string baseUrl) && CommonUtils.TryGetValidServiceUrl(baseUrl, out var setSourceUri))
+                if (m_ServicesConfiguration.TryGetConfiguration(LicensingServiceBaseUrlConfigKey, out string baseUrl) && CommonUtils.TryGetValidServiceUrl(baseUrl, out var serviceUrl))
                 {
-                    return setSourceUri;
+                    return serviceUrl;
                 }
 
                 return null;
