@@ -155,7 +155,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                     // with exponential waits starting at 20 ms (about 20, 40 and 80 ms).
                     // ExecuteAndCapture stores any other exception, or the last retried one, as a
                     // Failure outcome instead of throwing.
-                    var foo = Policy.Handle<Exception>(ex 
+                    var deleteOutcome = Policy.Handle<Exception>(ex 
                             => ex is IOException or UnauthorizedAccessException
                         )
                         .WaitAndRetry(Backoff
@@ -164,7 +164,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                         )
                         .ExecuteAndCapture(() => m_FileSystem.DeleteFile(LicensingClientPaths.QuabeviaEntitlementLicenseFilePath));
 
-                    if (foo.Outcome == OutcomeType.Failure)
+                    if (deleteOutcome.Outcome == OutcomeType.Failure)
                     {
                         return Result.Fail<string>(1500, "Unable to delete the entitlement license file.");
                     }
