@@ -210,15 +210,15 @@ namespace Quabevia.Licensing.Client.Services.Licensing
             return m_GenesisClient.GetSeats(request);
         }
 
-        public Result<Stream> GenerateAlf(string quabeviaVersion = "2017.2.0")
+        public Result<Stream> GenerateAlf(string quabeviaVersion = IGenesisLicensingService.QuabeviaVersionFallback)
         {
             try
             {
                 // Null or empty falls back to the same default as the parameter.
                 if (string.IsNullOrEmpty(quabeviaVersion))
                 {
-                    m_Logger.LogInformation("Generate alf with default QuabeviaVersion: {QuabeviaVersionFallback}", "2017.2.0");
-                    quabeviaVersion = "2017.2.0";
+                    m_Logger.LogInformation("Generate alf with default QuabeviaVersion: {QuabeviaVersionFallback}", IGenesisLicensingService.QuabeviaVersionFallback);
+                    quabeviaVersion = IGenesisLicensingService.QuabeviaVersionFallback;
                 }
                 var xmlDocument = UlfLicensingUtilities.GenerateUlfLicenseRequest(m_ContextProvider, quabeviaVersion, m_RuntimeInfo).ToXmlDocument();
                 var stream = new MemoryStream();
@@ -236,7 +236,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
             }
         }
 
-        public async Task<ResultWithCode<string>> ActivateUlfLicense(string serial = null, string quabeviaVersion = "2017.2.0", bool customizeHeader = false)
+        public async Task<ResultWithCode<string>> ActivateUlfLicense(string serial = null, string quabeviaVersion = IGenesisLicensingService.QuabeviaVersionFallback, bool customizeHeader = false)
         {
             // Disposing the transaction at the end of the method also disposes whichever request
             // and response streams it holds at that point.
@@ -403,7 +403,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                 user = string.Empty;
             // The version recorded in the license is reused, with the same default as activation
             // when it is missing.
-            licenseXml.SetSystemInfo(m_ContextProvider, user, licenseXml.License.ClientProvidedVersion?.Value ?? "2017.2.0");
+            licenseXml.SetSystemInfo(m_ContextProvider, user, licenseXml.License.ClientProvidedVersion?.Value ?? IGenesisLicensingService.QuabeviaVersionFallback);
 
             var requestStream = new MemoryStream();
             await licenseXml.Save(requestStream);
@@ -484,7 +484,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
         /// Runs activation only up to the start of the transaction. No license is fetched and
         /// nothing is written, so the serial is checked without producing a ULF file.
         /// </summary>
-        public async Task<ResultWithCode> ValidateSerialNumber(string serial, string quabeviaVersion = "2017.2.0")
+        public async Task<ResultWithCode> ValidateSerialNumber(string serial, string quabeviaVersion = IGenesisLicensingService.QuabeviaVersionFallback)
         {
             await using var transaction =
                 new UlfTransaction(m_Logger, LicenseCommand.Activate, serial);
