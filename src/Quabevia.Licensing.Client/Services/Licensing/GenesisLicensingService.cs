@@ -331,7 +331,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
             transaction.RxId = rxId;
             transaction.LicenseRequestStream = ulfStreamForSecondRequest;
 
-            return Result.Ok(transaction, (int) ulfLicenseResult.Code);
+            return Result.Ok(transaction, ulfLicenseResult.Code);
         }
 
         private async Task<ResultWithCode<UlfTransaction>> StartUlfActivation(UlfTransaction transaction)
