@@ -160,7 +160,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                         )
                         .WaitAndRetry(Backoff
                                 .ExponentialBackoff(TimeSpan.FromMilliseconds(20), 3)
-                            , (exception, sleep, retry, context) => m_Logger.LogError("An error occured while trying to delete {LicensingClientPaths.QuabeviaEntitlementLicenseFileName} ({exception.Message}). Attempt #{Retry}, will try again in {SleepMs}ms", "QuabeviaEntitlementLicense.xml", exception.Message, retry, (int)sleep.TotalMilliseconds)
+                            , (exception, sleep, retry, context) => m_Logger.LogError("An error occured while trying to delete {LicensingClientPaths.QuabeviaEntitlementLicenseFileName} ({exception.Message}). Attempt #{Retry}, will try again in {SleepMs}ms", LicensingClientPaths.QuabeviaEntitlementLicenseFileName, exception.Message, retry, (int)sleep.TotalMilliseconds)
                         )
                         .ExecuteAndCapture(() => m_FileSystem.DeleteFile(LicensingClientPaths.QuabeviaEntitlementLicenseFilePath));
 
