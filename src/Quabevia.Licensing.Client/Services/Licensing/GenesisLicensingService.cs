@@ -442,12 +442,9 @@ namespace Quabevia.Licensing.Client.Services.Licensing
             var licenseFileName = transaction.LicenseFilePath;
             try
             {
-                var filePath = licenseFileName;
                 try
                 {
-                    var licenseStream = transaction.LicenseResponseStream;
-
-                    var xmlResult = await licenseStream.ReadXml();
+                    var xmlResult = await transaction.LicenseResponseStream.ReadXml();
                     // A response that is not valid XML fails with code 500 before the file is
                     // created, so the existing license is not truncated.
                     if (!xmlResult.Success) return Result.Fail(500, xmlResult.Error, transaction);
@@ -466,7 +463,7 @@ namespace Quabevia.Licensing.Client.Services.Licensing
                 }
                 catch (Exception e)
                 {
-                    transaction.Error($"An error occured while saving the ULF file {filePath}: {e.Message}", e);
+                    transaction.Error($"An error occured while saving the ULF file {licenseFileName}: {e.Message}", e);
                     return Result.Fail((int) ClientGenesisResponseCode.UlfLicenseCreationError, $"ULF license was successfully activated but could not be saved ({e.Message})", transaction);
                 }
             }
