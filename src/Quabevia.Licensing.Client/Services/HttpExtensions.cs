@@ -24,8 +24,8 @@ namespace Quabevia.Licensing.Client.Services
 
         public static HttpContent CreateJsonRequestContent<TRequest>(TRequest request)
         {
-            var serializeObject = JsonConvert.SerializeObject(request, k_JsonSettings);
-            return new StringContent(serializeObject, Encoding.UTF8, k_ApplicationJsonContentType);
+            var json = JsonConvert.SerializeObject(request, k_JsonSettings);
+            return new StringContent(json, Encoding.UTF8, k_ApplicationJsonContentType);
         }
 
         public static async Task<TResponse> ReadAsAsync<TResponse>(this HttpContent content) where TResponse : class
@@ -36,10 +36,10 @@ namespace Quabevia.Licensing.Client.Services
             {
                 return null;
             }
-            var retToken = await content.ReadAsStringAsync();
+            var json = await content.ReadAsStringAsync();
             // The same settings as serialization, so null JSON values are skipped and members keep
             // their default values.
-            return JsonConvert.DeserializeObject<TResponse>(retToken, k_JsonSettings);
+            return JsonConvert.DeserializeObject<TResponse>(json, k_JsonSettings);
         }
 
     }
