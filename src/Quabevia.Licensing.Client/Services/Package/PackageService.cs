@@ -106,7 +106,6 @@ namespace Quabevia.Licensing.Client.Services.Package
         {
             try
             {
-                var names = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceNames();
                 using (var s = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream(m_BundledPackageAclResourceName)!)
                 {
                     return m_PackagesXmlReader.Read(s);
