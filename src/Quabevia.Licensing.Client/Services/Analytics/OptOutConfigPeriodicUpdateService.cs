@@ -46,14 +46,14 @@ namespace Quabevia.Licensing.Client.Services.Analytics
         {
             m_Logger.LogInformation("Syncing OptOut status...");
 
-            var updateResult = await m_OptOutStatusProvider.GetOptOutStatus();
+            var optOutStatusResult = await m_OptOutStatusProvider.GetOptOutStatus();
 
-            if (updateResult.Success)
+            if (optOutStatusResult.Success)
             {
-                var configUpdateResult = UpdateConfig(updateResult.Value);
+                var configUpdateResult = UpdateConfig(optOutStatusResult.Value);
                 if (configUpdateResult.Success)
                 {
-                    m_Logger.LogInformation("Successfully set OptOut config value to {OptOutValue}", updateResult.Value);
+                    m_Logger.LogInformation("Successfully set OptOut config value to {OptOutValue}", optOutStatusResult.Value);
                 }
                 else
                 {
@@ -62,7 +62,7 @@ namespace Quabevia.Licensing.Client.Services.Analytics
             }
             else
             {
-                m_Logger.LogWarning("Failed to get OptOut status. {Error}", updateResult.Error);
+                m_Logger.LogWarning("Failed to get OptOut status. {Error}", optOutStatusResult.Error);
             }
 
             return m_UpdatePeriod;
